@@ -6,7 +6,6 @@ using UnityEngine;
 
 using System.Security.Cryptography;
 using System.Linq;
-using ICSharpCode.SharpZipLib.Checksums;
 using UnityEngine.SceneManagement;
 public class GameTools
 {

@@ -401,7 +401,7 @@ public class InitData : MonoBehaviour
     /// 获取DllUri
     /// </summary>
     /// <param name="handler"></param>
-    void GetDllUri(ResponseHandler handler)
+    void GetDllUri(MonoManager.ResponseHandler handler)
     {
     }
     void OnGetDllUri()
@@ -442,7 +442,7 @@ public class InitData : MonoBehaviour
     ///insertData 插入的数据
     ///handler 得到SessionId之后的回调
     /// <param name="handler"></param>
-    public void GetSessionId(int insertData, ResponseHandler handler)
+    public void GetSessionId(int insertData, MonoManager.ResponseHandler handler)
     {
     }
     /// <summary>

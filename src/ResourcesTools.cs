@@ -327,7 +327,7 @@ public class ResourcesTools : MonoBehaviour
                 www.Dispose();
                 if (localFilePath.EndsWith(".zip"))
                 {
-                    CompressManager.Decompress(localFilePath, StreamingAssetsPathDownloadCreatPath);
+                    GameTools.Decompress(localFilePath, StreamingAssetsPathDownloadCreatPath, string.Empty);
                     yield return 1;
                     if (callBack != null)
                         callBack();//释放只有在没错或者已经释放了才会回调 

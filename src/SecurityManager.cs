@@ -276,7 +276,7 @@ public class SecurityManager
         }
         byte[] decryptBytes = DesDecrypt(byteList.ToArray());
         string savePath = file.Replace("加密和混淆", "解除混淆并解密");
-        ResourcesToolsEditor.WriteByteToFile(decryptBytes, savePath);
+        ResourcesTools.WriteByteToFile(decryptBytes, savePath);
     }
 
     /// <summary>

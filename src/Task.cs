@@ -4,7 +4,6 @@ using UnityEngine;
 
 public delegate void FinishHandler();
 
-public delegate void FinishHandlerForPars(string paras);
 
 public class Task
 {
