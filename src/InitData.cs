@@ -2,6 +2,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
+using Assets.Scripts.GameLogic.LevelGame.CommonDataModel;
 using System;
 using System.Collections;
 using System.Collections.Generic;
