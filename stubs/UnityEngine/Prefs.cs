@@ -7,23 +7,24 @@ using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
+
 namespace UnityEngine
 {
     public static class PlayerPrefs
     {
-        static Dictionary<string, JsonNode> values;
+        static Dictionary<string, System.Text.Json.Nodes.JsonNode> values;
 
         static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
 
-        static Dictionary<string, JsonNode> Values
+        static Dictionary<string, System.Text.Json.Nodes.JsonNode> Values
         {
             get
             {
                 if (values == null)
                 {
-                    values = new Dictionary<string, JsonNode>();
+                    values = new Dictionary<string, System.Text.Json.Nodes.JsonNode>();
                     if (File.Exists(FilePath))
-                        foreach (var kv in JsonNode.Parse(File.ReadAllText(FilePath)).AsObject())
+                        foreach (var kv in System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(FilePath)).AsObject())
                             values[kv.Key] = kv.Value?.DeepClone();
                 }
                 return values;
@@ -33,9 +34,9 @@ namespace UnityEngine
         /// <summary>Forgets what is in memory, so the next read comes from the saved file, as a new start does.</summary>
         public static void Reload() { lock (typeof(PlayerPrefs)) values = null; }
 
-        static void Set(string key, JsonNode v) { lock (typeof(PlayerPrefs)) Values[key] = v; }
+        static void Set(string key, System.Text.Json.Nodes.JsonNode v) { lock (typeof(PlayerPrefs)) Values[key] = v; }
 
-        static JsonNode Get(string key) { lock (typeof(PlayerPrefs)) return Values.TryGetValue(key, out JsonNode v) ? v : null; }
+        static System.Text.Json.Nodes.JsonNode Get(string key) { lock (typeof(PlayerPrefs)) return Values.TryGetValue(key, out System.Text.Json.Nodes.JsonNode v) ? v : null; }
 
         public static void SetInt(string key, int value) { Set(key, JsonValue.Create(value)); }
         public static void SetFloat(string key, float value) { Set(key, JsonValue.Create(value)); }
@@ -44,21 +45,21 @@ namespace UnityEngine
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue)
         {
-            JsonNode v = Get(key);
+            System.Text.Json.Nodes.JsonNode v = Get(key);
             return v is JsonValue jv && jv.GetValueKind() == JsonValueKind.Number && jv.TryGetValue(out int i) ? i : defaultValue;
         }
 
         public static float GetFloat(string key) { return GetFloat(key, 0f); }
         public static float GetFloat(string key, float defaultValue)
         {
-            JsonNode v = Get(key);
+            System.Text.Json.Nodes.JsonNode v = Get(key);
             return v is JsonValue jv && jv.GetValueKind() == JsonValueKind.Number ? jv.GetValue<float>() : defaultValue;
         }
 
         public static string GetString(string key) { return GetString(key, string.Empty); }
         public static string GetString(string key, string defaultValue)
         {
-            JsonNode v = Get(key);
+            System.Text.Json.Nodes.JsonNode v = Get(key);
             return v is JsonValue jv && jv.GetValueKind() == JsonValueKind.String ? jv.GetValue<string>() : defaultValue;
         }
 
