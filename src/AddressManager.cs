@@ -66,6 +66,9 @@ public class AddressManager : MonoBehaviour
         ins.ServerPort = lobby.port;
         ins.CheckMd5Address = lobby.cdnAddr + "/BaseConfig.txt";
         MachinePicDownloadURL = lobby.machinePicDownloadAddr;
+        ins.securityDllDownloadAddr = lobby.securityDllDownloadAddr;
+        ins.ChatSysURL = lobby.chatAddr;
+        ins.ChatSysPort = lobby.chatPort;
         Debug.LogError("获取地址成功");
         InitData.Instance.state = GameState.GetSecretVal;
     }
@@ -115,4 +118,6 @@ public class LobbyMember
     public Boolean wasDefaultServer;
 
     public string machinePicDownloadAddr;
+    public string chatAddr;
+    public string chatPort;
 }

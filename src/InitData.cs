@@ -290,7 +290,7 @@ public class InitData : MonoBehaviour
                 break;
             case GameState.GetSecurityDll:
                 GameMainManager.ins.DownloadSecDll();
-                this.state = GameState.SecurityDll;
+                this.state = GameState.None;
                 break;
             case GameState.SecurityDll:
                 ReadSecurityDll();
@@ -298,6 +298,7 @@ public class InitData : MonoBehaviour
                 break;
             case GameState.CheckServerFileMd5: //检测服务器端更新
                 GameMainManager.ins.CheckFileUpdate();
+                this.state = GameState.CheckMainDll;
                 break;
             case GameState.CheckMainDll:
                 if (this.IsLocalTest)
