@@ -297,7 +297,8 @@ public class InitData : MonoBehaviour
                 this.state = GameState.CheckServerFileMd5;
                 break;
             case GameState.CheckServerFileMd5: //检测服务器端更新
-                GameMainManager.ins.CheckFileUpdate();
+                if (!this.IsLocalTest)
+                    GameMainManager.ins.CheckFileUpdate();
                 this.state = GameState.CheckMainDll;
                 break;
             case GameState.CheckMainDll:
