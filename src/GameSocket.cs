@@ -94,16 +94,23 @@ public class GameSocket
 
     private void ThreadStart()
     {
-        while (true)
+        try
         {
-            if (client.Available > 0)
+            while (true)
             {
-                curMsg = new Message();
-                curMsg.workSocket = client;
-                curMsg.msgId = ++tempCount;
-                Receive(curMsg);
+                if (client.Available > 0)
+                {
+                    curMsg = new Message();
+                    curMsg.workSocket = client;
+                    curMsg.msgId = ++tempCount;
+                    Receive(curMsg);
+                }
+                Thread.Sleep(1);
             }
-            Thread.Sleep(1);
+        }
+        catch (ObjectDisposedException)
+        {
+            //套接字已关闭 接收线程结束
         }
     }
 

@@ -97,6 +97,14 @@ public class LoginLogicManager : MonoBehaviour {
 
     }
 
+	/// <summary>
+	/// 登录成功后连接聊天服
+	/// </summary>
+	void Join()
+	{
+		GameSocketManager_Chat.Instance.Connect();
+	}
+
 
 	public void fDebug(string arg)
 	{

@@ -1,5 +1,6 @@
 // Stand-in for the hot-update assembly ("MainDll"): the classes the scripts call by name through MonoManager, each with the
 // static GetInstance MonoManager.GetSingleInstance calls. Each logs its call and hands control on where the game would.
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -34,10 +35,17 @@ public class SdkExternalFacade
     static readonly SdkExternalFacade instance = new SdkExternalFacade();
     public static SdkExternalFacade GetInstance() { return instance; }
 
-    /// <summary>The SDKs are ready: the game goes on to connect.</summary>
+    /// <summary>Starts the SDKs; their ready callback, a frame later (InitData sets None after this call), moves the game on to connect.</summary>
     public void Init(int osType)
     {
         Debug.Log("[MainDll] SdkExternalFacade.Init(" + osType + ")");
+        MonoManager.Ins.StartCoroutine(OnSdkReady());
+    }
+
+    IEnumerator OnSdkReady()
+    {
+        yield return null;
+        Debug.Log("[MainDll] SDK ready");
         InitData.Instance.state = GameState.ConnectGame;
     }
 }
@@ -55,8 +63,10 @@ public class GameManager
         GameSocketManager.Instance.Connect();
     }
 
+    /// <summary>The chat server's CONNECTION comes through the same key: only the game server's address counts.</summary>
     void OnConnected(params object[] objs)
     {
+        if (objs[0].ToString() != AddressManager.ins.ServerAddress + ":" + AddressManager.ins.ServerPort) return;
         Debug.Log("[MainDll] connected: " + objs[0]);
         InitData.Instance.state = GameState.LoginGame;
     }
@@ -64,6 +74,7 @@ public class GameManager
     public void GameLogin()
     {
         Debug.Log("[MainDll] GameManager.GameLogin");
+        GameSocketManager.Instance.getMsgCallBack -= LoginLogicManager.Ins.LoginSuccessCallBack;
         GameSocketManager.Instance.getMsgCallBack += LoginLogicManager.Ins.LoginSuccessCallBack;
         LoginLogicManager.Ins.Login();
     }

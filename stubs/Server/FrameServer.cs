@@ -3,7 +3,8 @@
 // Int32 message id (big-endian), then the UTF-8 JSON payload; a frame is length + 2 bytes long.
 // Answers (same type as the request, the request's id; heartbeats use id -1; never an empty payload):
 //   HEART_BEAT (2) / CHATSERVER_HEART_BEAT (101): {"msg":"pong"}
-//   TIME (3) / CHATSERVER_TIME (102): the TimerChecker fields, writeServer/readServer = Unix ms now
+//   TIME (3) / CHATSERVER_TIME (102): the TimerChecker fields, count 1 (the client's second step, which reads
+//     readServer and writeServer) and writeServer/readServer = Unix ms now (JSON numbers past Int32, read as long)
 //   LOGIN (5): {"result":0,"jsessionId":<request's>,"username":<request's>}
 //   DISCONNECTED (1) / CHATSERVER_DISCONNECTED_CHAT (103): {"msg":"bye"}, then the connection is closed
 // Test hooks, on a frame of any other type, by its payload:
@@ -141,7 +142,7 @@ namespace Server
                         long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                         JsonObject t = new JsonObject
                         {
-                            ["count"] = 0,
+                            ["count"] = 1,
                             ["writeServer"] = now,
                             ["readServer"] = now,
                             ["readClient"] = 0,
