@@ -248,7 +248,7 @@ public class ResourcesTools : MonoBehaviour
 
     public static string GenerateKey()
     {
-        DESCryptoServiceProvider desCrypto = (DESCryptoServiceProvider)DESCryptoServiceProvider.Create();
+        DESCryptoServiceProvider desCrypto = new DESCryptoServiceProvider();
         return ASCIIEncoding.ASCII.GetString(desCrypto.Key);
     }
 

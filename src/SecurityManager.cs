@@ -254,7 +254,8 @@ public class SecurityManager
         byte[] buffer = new byte[cipherText.Length];
         MemoryStream ms = new MemoryStream(cipherText);
         CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(), CryptoStreamMode.Read);
-        cs.Read(buffer, 0, buffer.Length);
+        int read = 0, count;
+        while ((count = cs.Read(buffer, read, buffer.Length - read)) > 0) read += count;
         cs.Close();
         ms.Close();
         return buffer;
