@@ -53,6 +53,7 @@ public class FilesTests
     public void EachCipherRoundTripsAndAWrongKeyFails()
     {
         Scene.New();
+        Directory.CreateDirectory(Application.persistentDataPath);
         InitData data = Keys();
         string text = "坦克大战 tank battle 2024";
         byte[] bytes = Encoding.UTF8.GetBytes(text + text);
@@ -70,6 +71,8 @@ public class FilesTests
         Assert.Equal(8, key.Length);
         byte[] md5 = ResourcesTools.MD5Encrypt(bytes, key);
         Assert.Equal(bytes, ResourcesTools.MD5Decrypt(md5, key));
+        ResourcesTools.MD5Decrypt(md5, key, Application.persistentDataPath + "/plain.bytes");
+        Assert.Equal(bytes, File.ReadAllBytes(Application.persistentDataPath + "/plain.bytes"));
 
         data.secretKey = "ABCDEFGH89abcdef";
         Fails(() => SecurityManager.DesDecrypt(des), text);
