@@ -89,7 +89,7 @@ public static class MyJson
 }
 
 /// <summary>What every node shares: conversions a node of another kind refuses, and ToString as JSON text.</summary>
-public abstract class JsonNode : IJsonNode
+public abstract class MyJsonNode : IJsonNode
 {
     public abstract jsontype type { get; }
     public virtual bool IsNull() { return false; }
@@ -116,7 +116,7 @@ public abstract class JsonNode : IJsonNode
     }
 }
 
-public class JsonNode_Null : JsonNode
+public class JsonNode_Null : MyJsonNode
 {
     public override jsontype type { get { return jsontype.Null; } }
     public override bool IsNull() { return true; }
@@ -124,7 +124,7 @@ public class JsonNode_Null : JsonNode
     public override void Write(StringBuilder sb) { sb.Append("null"); }
 }
 
-public class JsonNode_ValueString : JsonNode
+public class JsonNode_ValueString : MyJsonNode
 {
     public string value;
 
@@ -149,7 +149,7 @@ public class JsonNode_ValueString : JsonNode
 }
 
 /// <summary>A number, kept as its JSON text so that longs and floats read back exactly; or a bool.</summary>
-public class JsonNode_ValueNumber : JsonNode
+public class JsonNode_ValueNumber : MyJsonNode
 {
     readonly string text;
     readonly bool isBool;
@@ -194,7 +194,7 @@ public class JsonNode_ValueNumber : JsonNode
     public static explicit operator bool(JsonNode_ValueNumber node) { return node.AsBool(); }
 }
 
-public class JsonNode_Array : JsonNode, IEnumerable<IJsonNode>
+public class JsonNode_Array : MyJsonNode, IEnumerable<IJsonNode>
 {
     readonly List<IJsonNode> items = new List<IJsonNode>();
 
@@ -222,7 +222,7 @@ public class JsonNode_Array : JsonNode, IEnumerable<IJsonNode>
 }
 
 /// <summary>An object; keys are written in the order they were first set.</summary>
-public class JsonNode_Object : JsonNode
+public class JsonNode_Object : MyJsonNode
 {
     readonly Dictionary<string, IJsonNode> dict = new Dictionary<string, IJsonNode>();
 
