@@ -19,11 +19,6 @@ namespace CLRSharp
             lock (binds) binds[deleType] = tool;
         }
 
-        public static bool IsBound(Type deleType)
-        {
-            lock (binds) return binds.ContainsKey(deleType);
-        }
-
         /// <summary>A delegate of deleType that calls method on _this with the delegate's arguments.</summary>
         public static Delegate MakeDelegate(Type deleType, ThreadContext context, object _this, IMethod method)
         {

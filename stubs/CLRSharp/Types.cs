@@ -34,10 +34,6 @@ namespace CLRSharp
 
     public interface IMethod
     {
-        string Name { get; }
-        bool isStatic { get; }
-        ICLRType DeclaringType { get; }
-        MethodParamList ParamList { get; }
         object Invoke(ThreadContext context, object _this, object[] _params);
         /// <summary>With boxValueResult, a primitive result comes back in a VBox, as the interpreter's stack
         /// holds it.</summary>
@@ -49,8 +45,6 @@ namespace CLRSharp
         string Name { get; }
         ICLRType FieldType { get; }
         bool isStatic { get; }
-        object Get(object _this);
-        void Set(object _this, object value);
     }
 
     /// <summary>Parameter types in order; an empty list selects the parameterless overload.</summary>
@@ -176,18 +170,6 @@ namespace CLRSharp
             this.method = method;
         }
 
-        public string Name { get { return method == null ? ".ctor" : method.Name; } }
-        public bool isStatic { get { return method == null || method.IsStatic || method.IsConstructor; } }
-
-        public MethodParamList ParamList
-        {
-            get
-            {
-                ParameterInfo[] ps = method == null ? new ParameterInfo[0] : method.GetParameters();
-                return MethodParamList.Make(Array.ConvertAll(ps, p => DeclaringType.env.GetType(p.ParameterType)));
-            }
-        }
-
         public object Invoke(ThreadContext context, object _this, object[] _params)
         {
             return Invoke(context, _this, _params, false);
@@ -211,8 +193,6 @@ namespace CLRSharp
             if (boxValueResult && result != null && result.GetType().IsPrimitive) return new VBox(result);
             return result;
         }
-
-        public override string ToString() { return DeclaringType.FullName + "::" + Name; }
     }
 
     class Field_System : IField
@@ -229,8 +209,6 @@ namespace CLRSharp
         public string Name { get { return member.Name; } }
         public ICLRType FieldType { get { return owner.env.GetType(member.FieldType); } }
         public bool isStatic { get { return member.IsStatic; } }
-        public object Get(object _this) { return member.GetValue(_this); }
-        public void Set(object _this, object value) { member.SetValue(_this, value); }
     }
 
     /// <summary>A class from a module read by LoadModule.</summary>
@@ -238,7 +216,6 @@ namespace CLRSharp
     {
         public CLRSharp_Environment env { get; private set; }
         public TypeDefinition type_CLRSharp { get; private set; }
-        internal readonly Dictionary<string, object> staticFields = new Dictionary<string, object>();
 
         public Type_Common_CLRSharp(CLRSharp_Environment env, TypeDefinition def)
         {
@@ -366,18 +343,6 @@ namespace CLRSharp
         public string Name { get { return member.Name; } }
         public ICLRType FieldType { get { return owner.env.GetType(member.FieldType); } }
         public bool isStatic { get { return member.IsStatic; } }
-
-        public object Get(object _this)
-        {
-            object v;
-            var fields = isStatic ? owner.staticFields : ((CLRSharp_Instance)_this).Fields;
-            return fields.TryGetValue(member.Name, out v) ? v : null;
-        }
-
-        public void Set(object _this, object value)
-        {
-            (isStatic ? owner.staticFields : ((CLRSharp_Instance)_this).Fields)[member.Name] = value;
-        }
     }
 
     /// <summary>An interpreted class's parameterless constructor: fills the given instance, or a new one when
@@ -387,11 +352,6 @@ namespace CLRSharp
         readonly Type_Common_CLRSharp type;
 
         public Method_CLRSharpCtor(Type_Common_CLRSharp type) { this.type = type; }
-
-        public string Name { get { return ".ctor"; } }
-        public bool isStatic { get { return false; } }
-        public ICLRType DeclaringType { get { return type; } }
-        public MethodParamList ParamList { get { return MethodParamList.constEmpty(); } }
 
         public object Invoke(ThreadContext context, object _this, object[] _params)
         {
@@ -421,20 +381,6 @@ namespace CLRSharp
         {
             this.type = type;
             this.method = method;
-        }
-
-        public string Name { get { return method.Name; } }
-        public bool isStatic { get { return method.IsStatic; } }
-        public ICLRType DeclaringType { get { return type; } }
-
-        public MethodParamList ParamList
-        {
-            get
-            {
-                var ps = new ICLRType[method.Parameters.Count];
-                for (int i = 0; i < ps.Length; i++) ps[i] = type.env.GetType(method.Parameters[i].ParameterType);
-                return MethodParamList.Make(ps);
-            }
         }
 
         public object Invoke(ThreadContext context, object _this, object[] _params)
