@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's PlayerPrefs (kept in memory, written by Save to persistentDataPath/PlayerPrefs.json and read
-// back at start) and JsonUtility (public fields, as Unity writes them).
+// back at start, each value with its kind) and JsonUtility (public fields, as Unity writes them).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,20 +12,22 @@ namespace UnityEngine
 {
     public static class PlayerPrefs
     {
-        static Dictionary<string, System.Text.Json.Nodes.JsonNode> values;
+        static Dictionary<string, object> values;
 
         static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
 
-        static Dictionary<string, System.Text.Json.Nodes.JsonNode> Values
+        /// <summary>In memory; the saved file holds each value with its kind: {"key": {"int": 1}}, {"float": 0.5} or {"string": "a"}.</summary>
+        static Dictionary<string, object> Values
         {
             get
             {
                 if (values == null)
                 {
-                    values = new Dictionary<string, System.Text.Json.Nodes.JsonNode>();
+                    values = new Dictionary<string, object>();
                     if (File.Exists(FilePath))
-                        foreach (var kv in System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(FilePath)).AsObject())
-                            values[kv.Key] = kv.Value?.DeepClone();
+                        foreach (var kv in JsonDocument.Parse(File.ReadAllText(FilePath)).RootElement.EnumerateObject())
+                            foreach (var v in kv.Value.EnumerateObject())
+                                values[kv.Name] = v.Name == "int" ? v.Value.GetInt32() : v.Name == "float" ? v.Value.GetSingle() : (object)v.Value.GetString();
                 }
                 return values;
             }
@@ -34,34 +36,23 @@ namespace UnityEngine
         /// <summary>Forgets what is in memory, so the next read comes from the saved file, as a new start does.</summary>
         public static void Reload() { lock (typeof(PlayerPrefs)) values = null; }
 
-        static void Set(string key, System.Text.Json.Nodes.JsonNode v) { lock (typeof(PlayerPrefs)) Values[key] = v; }
+        static void Set(string key, object v) { lock (typeof(PlayerPrefs)) Values[key] = v; }
 
-        static System.Text.Json.Nodes.JsonNode Get(string key) { lock (typeof(PlayerPrefs)) return Values.TryGetValue(key, out System.Text.Json.Nodes.JsonNode v) ? v : null; }
-
-        public static void SetInt(string key, int value) { Set(key, JsonValue.Create(value)); }
-        public static void SetFloat(string key, float value) { Set(key, JsonValue.Create(value)); }
-        public static void SetString(string key, string value) { Set(key, JsonValue.Create(value)); }
-
-        public static int GetInt(string key) { return GetInt(key, 0); }
-        public static int GetInt(string key, int defaultValue)
+        static T Get<T>(string key, T defaultValue)
         {
-            System.Text.Json.Nodes.JsonNode v = Get(key);
-            return v is JsonValue jv && jv.GetValueKind() == JsonValueKind.Number && jv.TryGetValue(out int i) ? i : defaultValue;
+            lock (typeof(PlayerPrefs)) return Values.TryGetValue(key, out object v) && v is T t ? t : defaultValue;
         }
 
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue)
-        {
-            System.Text.Json.Nodes.JsonNode v = Get(key);
-            return v is JsonValue jv && jv.GetValueKind() == JsonValueKind.Number ? jv.GetValue<float>() : defaultValue;
-        }
+        public static void SetInt(string key, int value) { Set(key, value); }
+        public static void SetFloat(string key, float value) { Set(key, value); }
+        public static void SetString(string key, string value) { Set(key, value); }
 
-        public static string GetString(string key) { return GetString(key, string.Empty); }
-        public static string GetString(string key, string defaultValue)
-        {
-            System.Text.Json.Nodes.JsonNode v = Get(key);
-            return v is JsonValue jv && jv.GetValueKind() == JsonValueKind.String ? jv.GetValue<string>() : defaultValue;
-        }
+        public static int GetInt(string key) { return Get(key, 0); }
+        public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
+        public static float GetFloat(string key) { return Get(key, 0f); }
+        public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
+        public static string GetString(string key) { return Get(key, string.Empty); }
+        public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
 
         public static bool HasKey(string key) { lock (typeof(PlayerPrefs)) return Values.ContainsKey(key); }
 
@@ -71,10 +62,11 @@ namespace UnityEngine
 
         public static void Save()
         {
-            JsonObject o = new JsonObject();
+            Dictionary<string, Dictionary<string, object>> saved = new Dictionary<string, Dictionary<string, object>>();
             lock (typeof(PlayerPrefs))
-                foreach (var kv in Values) o[kv.Key] = kv.Value?.DeepClone();
-            File.WriteAllText(FilePath, o.ToJsonString());
+                foreach (var kv in Values)
+                    saved[kv.Key] = new Dictionary<string, object> { { kv.Value is int ? "int" : kv.Value is float ? "float" : "string", kv.Value } };
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(saved));
         }
     }
 

@@ -41,7 +41,16 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             bool wasActive = gameObject.activeInHierarchy;
+            Vector3 worldPosition = position, worldScale = lossyScale;
+            Quaternion worldRotation = rotation;
             SetParentQuiet(p);
+            if (worldPositionStays)
+            {
+                position = worldPosition;
+                rotation = worldRotation;
+                Vector3 s = p == null ? Vector3.one : p.lossyScale;
+                localScale = new Vector3(s.x == 0 ? 0 : worldScale.x / s.x, s.y == 0 ? 0 : worldScale.y / s.y, s.z == 0 ? 0 : worldScale.z / s.z);
+            }
             if (!wasActive && gameObject.activeInHierarchy) gameObject.ActivateTree();
         }
 
