@@ -360,7 +360,7 @@ public class ResourcesTools : MonoBehaviour
     /// <returns></returns>
     private string GetServerFilePath(string fileName)
     {
-        return fileName;
+        return AddressManager.ins.CDNUrl + "/" + fileName + ".zip";
     }
 
     /// <summary>

@@ -177,14 +177,17 @@ public class FilesTests
         Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + servers.HttpPort);
         string cdn = "http://127.0.0.1:" + servers.HttpPort + "/";
         string dir = Path.Combine(root, "dl") + "/";
+        new GameObject("Address").AddComponent<AddressManager>().CDNUrl = cdn.TrimEnd('/');
         int done = 0;
         object[] failed = null;
         ResourcesTools.Ins.DownloadFileWithZip(cdn + "GameBaseConfig.zip", "GameBaseConfig", dir, objs => done++);
+        ResourcesTools.Ins.DownLoadFileWithZip("GameWordsConfig", dir, objs => done++);
         ResourcesTools.Ins.DownloadFile(cdn + "icon/a.png", dir + "a.png", null);
-        ResourcesTools.Ins.DownLoadFileWithZip(cdn + "MainDll.dll.bytes.core", dir, objs => failed = objs);
+        ResourcesTools.Ins.DownloadFileWithZip(cdn + "MainDll.dll.bytes.core", "MainDll", dir, objs => failed = objs);
 
-        Assert.True(Scene.RunUntil(() => done == 1 && failed != null && File.Exists(dir + "a.png")));
+        Assert.True(Scene.RunUntil(() => done == 2 && failed != null && File.Exists(dir + "a.png")));
         Assert.True(File.Exists(ResourcesTools.StreamingAssetsPathDownloadCreatPath + "ClientConfig.txt"));
+        Assert.True(File.Exists(ResourcesTools.StreamingAssetsPathDownloadCreatPath + "RandomNameWords.txt"));
         Assert.False(File.Exists(dir + "GameBaseConfig.zip"));
         Assert.True(new Texture2D(1, 1).LoadImage(File.ReadAllBytes(dir + "a.png")));
         Assert.Contains("404", (string)failed[0]);
