@@ -248,7 +248,7 @@ public class ResourcesTools : MonoBehaviour
 
     public static string GenerateKey()
     {
-        DESCryptoServiceProvider desCrypto = (DESCryptoServiceProvider)DESCryptoServiceProvider.Create();
+        DESCryptoServiceProvider desCrypto = new DESCryptoServiceProvider();
         return ASCIIEncoding.ASCII.GetString(desCrypto.Key);
     }
 
@@ -360,7 +360,7 @@ public class ResourcesTools : MonoBehaviour
     /// <returns></returns>
     private string GetServerFilePath(string fileName)
     {
-        return fileName;
+        return AddressManager.ins.CDNUrl + "/" + fileName + ".zip";
     }
 
     /// <summary>
