@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -7,7 +8,7 @@ using UnityEngine;
 ///   --seconds N     stop after N seconds of engine time (default 30), or earlier at Application.Quit
 ///   --server URL    the lobby's base address (default http://127.0.0.1:18080)
 ///   --with-server   start stubs/Server in this process on free ports and point the scene and HTTP_PROXY at it
-///   --local-test    InitData.IsLocalTest: the two DLLs come from Resources instead of the CDN
+///   --local-test    InitData.IsLocalTest: the two DLLs come from Resources (copied there from the build) instead of the CDN
 /// Application.dataPath is ./Assets and persistentDataPath ./run/persistent unless UNITY_DATA_PATH / UNITY_PERSISTENT_DATA_PATH say otherwise.
 /// </summary>
 public static class Program
@@ -36,6 +37,12 @@ public static class Program
             Environment.SetEnvironmentVariable("HTTP_PROXY", server);
         }
         settings.FirstUrl = server + "/getserverdatas?language=";
+        if (settings.IsLocalTest)
+        {
+            // The player's build packs the two DLLs into Resources as text assets.
+            foreach (string dll in new[] { "MainDll.dll", "SecurityDll.dll" })
+                File.Copy(Path.Combine(AppContext.BaseDirectory, dll), Path.Combine(Application.dataPath, "Resources", dll + ".bytes"), true);
+        }
 
         GameScene.Build(settings);
         EngineHost.Run(seconds, true);

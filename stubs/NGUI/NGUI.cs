@@ -8,9 +8,7 @@ public class UIWidget : MonoBehaviour
 {
     public int width { get; set; } = 100;
     public int height { get; set; } = 100;
-    public Color color { get; set; } = Color.white;
     public float alpha { get; set; } = 1f;
-    public int depth { get; set; }
 }
 
 public class UILabel : UIWidget
@@ -31,9 +29,9 @@ public class UILabel : UIWidget
     }
 }
 
-public class UISprite : UIWidget { public string spriteName { get; set; } }
+public class UISprite : UIWidget { }
 
-public class UITexture : UIWidget { public Texture mainTexture { get; set; } }
+public class UITexture : UIWidget { }
 
 public class UIEventListener : MonoBehaviour
 {
@@ -44,24 +42,13 @@ public class UIEventListener : MonoBehaviour
     public delegate void ObjectDelegate(GameObject go, GameObject obj);
     public delegate void KeyCodeDelegate(GameObject go, KeyCode key);
 
-    public VoidDelegate onClick;
-    public BoolDelegate onPress;
-    public VectorDelegate onDrag;
-
-    public static UIEventListener Get(GameObject go)
-    {
-        UIEventListener l = go.GetComponent<UIEventListener>();
-        return l != null ? l : go.AddComponent<UIEventListener>();
-    }
-
-    void OnClick() { if (onClick != null) onClick(gameObject); }
 }
 
-public class UISlider : UIWidget { public float value { get; set; } }
+public class UISlider : UIWidget { }
 
-public class UIInput : UIWidget { public string value { get; set; } = string.Empty; }
+public class UIInput : UIWidget { }
 
-public class UIToggle : UIWidget { public bool value { get; set; } }
+public class UIToggle : UIWidget { }
 
 /// <summary>Lays out its active children in rows of maxPerLine (0: one row), cellWidth by cellHeight apart.</summary>
 public class UIGrid : UIWidget
@@ -96,7 +83,6 @@ public struct Bounds
     public Vector3 center, size;
     public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
     public Vector3 min { get { return center - size * 0.5f; } }
-    public Vector3 max { get { return center + size * 0.5f; } }
 }
 
 public class UIPanel : UIWidget
@@ -148,30 +134,18 @@ public abstract class UITweener : MonoBehaviour
     public float duration = 1f;
     public float delay;
     float startTime = -1f;
-    float factor;
-    bool forward = true;
 
-    public float tweenFactor { get { return factor; } }
-
-    public void PlayForward() { Play(true); }
-
-    public void PlayReverse() { Play(false); }
-
-    public void Play(bool forward)
+    public void PlayForward()
     {
-        this.forward = forward;
         startTime = Time.time + delay;
         enabled = true;
     }
-
-    public void ResetToBeginning() { factor = 0; Sample(0); }
 
     void Update()
     {
         if (startTime < 0 || Time.time < startTime) return;
         float t = duration > 0 ? Mathf.Clamp01((Time.time - startTime) / duration) : 1f;
-        factor = forward ? t : 1 - t;
-        Sample(factor);
+        Sample(t);
         if (t >= 1f) { startTime = -1f; enabled = false; }
     }
 

@@ -55,15 +55,10 @@ namespace UnityEngine
 
         public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
 
-        public Color[] GetPixels() { return pixels.Select(p => (Color)p).ToArray(); }
-
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
 
-        public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i]; }
-
+        /// <summary>The pixels are the texture itself: there is no GPU copy to update.</summary>
         public void Apply() { }
-
-        public void Apply(bool updateMipmaps) { }
 
         /// <summary>Rows bottom-up as in Unity; image files are top-down.</summary>
         byte[] ToRgbaTopDown()
@@ -84,15 +79,6 @@ namespace UnityEngine
             using (MemoryStream ms = new MemoryStream())
             {
                 new StbImageWriteSharp.ImageWriter().WritePng(ToRgbaTopDown(), width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
-                return ms.ToArray();
-            }
-        }
-
-        public byte[] EncodeToJPG()
-        {
-            using (MemoryStream ms = new MemoryStream())
-            {
-                new StbImageWriteSharp.ImageWriter().WriteJpg(ToRgbaTopDown(), width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms, 90);
                 return ms.ToArray();
             }
         }
@@ -119,12 +105,6 @@ namespace UnityEngine
             return t.LoadImage(data) ? t : null;
         }
     }
-
-    public class Sprite : Object { }
-
-    public class Material : Object { }
-
-    public class Mesh : Object { }
 
     /// <summary>A clip's length in seconds, read from a WAV file's header.</summary>
     public class AudioClip : Object
@@ -165,8 +145,6 @@ namespace UnityEngine
             Object o = Load(path);
             return o != null && systemTypeInstance.IsInstanceOfType(o) ? o : null;
         }
-
-        public static void UnloadUnusedAssets() { }
 
         /// <summary>One asset from a file, by its kind: text, image, sound or a prefab's JSON tree.</summary>
         internal static Object LoadFile(string file)

@@ -34,13 +34,9 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
 
-        public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-
         public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
 
         public void SendMessage(string methodName) { owner.SendMessage(methodName, null); }
-
-        public bool CompareTag(string t) { return owner.CompareTag(t); }
 
         /// <summary>A field-by-field copy for Instantiate; references are remapped afterwards.</summary>
         internal virtual Component CloneFor(GameObject newOwner)
@@ -149,22 +145,11 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current { get { return null; } }
         public bool MoveNext() { return keepWaiting; }
         public void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
 
         /// <summary>From Play until Stop, or until the clip's length has passed in engine time when it does not loop.</summary>
         public bool isPlaying
@@ -27,30 +26,16 @@ namespace UnityEngine
 
         public void Play() { playing = true; startedAt = Time.time; }
 
-        public void PlayOneShot(AudioClip c) { clip = c; Play(); }
-
         public void Stop() { playing = false; }
 
         public void Pause() { playing = false; }
     }
 
-    public class AudioListener : Behaviour { }
-
-    public class Camera : Behaviour
-    {
-        public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
-        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
-    }
-
-    public enum LightShadows { None, Hard, Soft }
+    public class Camera : Behaviour { }
 
     public class Light : Behaviour
     {
         public float shadowStrength { get; set; } = 1f;
-        public LightShadows shadows { get; set; }
-        public float intensity { get; set; } = 1f;
     }
 
     public class Collider : Component { public bool enabled { get; set; } = true; }
@@ -63,14 +48,13 @@ namespace UnityEngine
 
     public class TrailRenderer : Renderer { }
 
-    public class MeshFilter : Component { public Mesh mesh { get; set; } }
+    public class MeshFilter : Component { }
 
     public class LightmapData { }
 
-    public class AsyncOperation : YieldInstruction { public bool isDone { get; internal set; } = true; }
-
     public static class GUI
     {
+        /// <summary>There is no renderer: nothing is drawn.</summary>
         public static void DrawTexture(Rect position, Texture image) { }
     }
 }

@@ -199,7 +199,6 @@ namespace UnityEngine
                 case WWW www: return www.isDone;
                 case Coroutine other: return other.finished || other.stopped;
                 case CustomYieldInstruction custom: return !custom.keepWaiting;
-                case AsyncOperation op: return op.isDone;
                 default: return true;
             }
         }

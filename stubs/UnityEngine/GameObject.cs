@@ -47,8 +47,6 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string t) { return tag == t; }
-
         public void SetActive(bool value)
         {
             if (active == value) return;
@@ -135,16 +133,6 @@ namespace UnityEngine
             foreach (Transform child in go.transform.Children()) Collect(child.gameObject, includeInactive, found);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
-        }
-
         public void SendMessage(string methodName) { SendMessage(methodName, null); }
 
         public void SendMessage(string methodName, object value)
@@ -153,12 +141,6 @@ namespace UnityEngine
         }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options) { SendMessage(methodName, value); }
-
-        public void BroadcastMessage(string methodName, object value)
-        {
-            SendMessage(methodName, value);
-            foreach (Transform child in transform.Children().ToArray()) child.gameObject.BroadcastMessage(methodName, value);
-        }
 
         /// <summary>Finds an active scene object by name, or by a "a/b" path from a root.</summary>
         public static GameObject Find(string name)
@@ -177,19 +159,6 @@ namespace UnityEngine
                 else if (go.name == name) return go;
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return EngineHost.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        }
-
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            GameObject go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
-            return go;
         }
 
         /// <summary>A copy of this object, its components' fields and its children; added to the scene inactive-woken.</summary>
@@ -224,6 +193,4 @@ namespace UnityEngine
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 }

@@ -12,8 +12,7 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float timeScale { get; private set; } = 1f;
         public static int frameCount { get { return EngineHost.FrameCount; } }
         public static float realtimeSinceStartup { get { return (float)watch.Elapsed.TotalSeconds; } }
         static readonly System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
@@ -51,15 +50,9 @@ namespace UnityEngine
 
         public static string dataPath { get { return Full(DataPathSetting, "Assets"); } }
         public static string persistentDataPath { get { return Full(PersistentDataPathSetting, Path.Combine("run", "persistent")); } }
-        public static string streamingAssetsPath { get { return dataPath + "/StreamingAssets"; } }
-        public static string temporaryCachePath { get { return persistentDataPath + "/cache"; } }
         public static RuntimePlatform platform { get { return PlatformSetting; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.LinuxEditor; } }
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static string version { get { return "1.0"; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.ChineseSimplified; } }
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -94,8 +87,6 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
         public static void LogError(object message) { Write(LogType.Error, message); }
         public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
 
         static void Write(LogType type, object message)
@@ -109,22 +100,12 @@ namespace UnityEngine
     public static class Screen
     {
         public static int sleepTimeout { get; set; }
-        public static int width { get; set; } = 1280;
-        public static int height { get; set; } = 720;
-    }
-
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     public static class SystemInfo
     {
         public static string deviceName { get { return Environment.MachineName; } }
         public static string deviceUniqueIdentifier { get { return Environment.MachineName.GetHashCode().ToString("x8"); } }
-        public static string deviceModel { get { return "PC"; } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
     }
 
     public static class QualitySettings
@@ -132,7 +113,7 @@ namespace UnityEngine
         public static int vSyncCount { get; set; } = 1;
     }
 
-    public enum KeyCode { None = 0, Escape = 27, Space = 32, A = 97, T = 116, Y = 121 }
+    public enum KeyCode { None = 0, T = 116, Y = 121 }
 
     public static class Input
     {
@@ -143,8 +124,6 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) { lock (next) next.Add(key); }
 
         public static bool GetKeyDown(KeyCode key) { return pressed.Contains(key); }
-
-        public static bool GetKey(KeyCode key) { return pressed.Contains(key); }
 
         internal static void BeginFrame()
         {

@@ -61,24 +61,6 @@ namespace UnityEngine
             if (p != null) p.children.Add(this);
         }
 
-        public void DetachChildren() { foreach (Transform c in Children().ToArray()) c.SetParentQuiet(null); }
-
-        public void SetAsLastSibling()
-        {
-            if (parentT == null) return;
-            parentT.children.Remove(this);
-            parentT.children.Add(this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            if (parentT == null) return;
-            parentT.children.Remove(this);
-            parentT.children.Insert(0, this);
-        }
-
-        public int GetSiblingIndex() { return parentT == null ? 0 : parentT.children.IndexOf(this); }
-
         /// <summary>A child by name, or a descendant by an "a/b" path; inactive ones included.</summary>
         public Transform Find(string n)
         {
@@ -95,12 +77,6 @@ namespace UnityEngine
         }
 
         public Transform FindChild(string n) { return Find(n); }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parent) if (t == p) return true;
-            return false;
-        }
 
         public Vector3 position
         {
@@ -134,8 +110,6 @@ namespace UnityEngine
             Vector3 local = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
-
-        public void Translate(Vector3 translation) { localPosition += translation; }
 
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 

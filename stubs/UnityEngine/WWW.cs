@@ -28,7 +28,6 @@ namespace UnityEngine
             parts.Add(new KeyValuePair<string, HttpContent>(fieldName, c));
         }
 
-        public void AddBinaryData(string fieldName, byte[] contents) { AddBinaryData(fieldName, contents, fieldName + ".dat", "application/octet-stream"); }
     }
 
     public class WWW : IDisposable
@@ -69,8 +68,6 @@ namespace UnityEngine
                 return t;
             }
         }
-
-        public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
 
         public void Dispose() { }
 
