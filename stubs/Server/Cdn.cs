@@ -46,18 +46,6 @@ namespace Server
             return list.ToArray();
         }
 
-        /// <summary>The inverse, as the client does it (for checks): remove descending, then DES decrypt.</summary>
-        public static byte[] DecodeCore(byte[] core)
-        {
-            List<byte> list = new List<byte>(core);
-            for (int i = Locations.Length - 1; i >= 0; i--) list.RemoveAt(Locations[i]);
-            using (DES des = DES.Create())
-            {
-                des.Key = Encoding.UTF8.GetBytes(SecretKey.Substring(0, 8));
-                return des.DecryptEcb(list.ToArray(), PaddingMode.Zeros);
-            }
-        }
-
         public static string Md5Hex(byte[] bytes)
         {
             return Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant();

@@ -39,16 +39,13 @@ namespace UnityEngine
         public void SendMessage(string methodName) { owner.SendMessage(methodName, null); }
 
         /// <summary>A field-by-field copy for Instantiate; references are remapped afterwards.</summary>
-        internal virtual Component CloneFor(GameObject newOwner)
+        internal Component CloneFor(GameObject newOwner)
         {
             Component c = (Component)MemberwiseClone();
             c.owner = newOwner;
             c.awoken = c.started = false;
-            c.OnCloned();
             return c;
         }
-
-        internal virtual void OnCloned() { }
 
         internal void RemapReferences(Dictionary<object, object> map)
         {
