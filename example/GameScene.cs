@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -64,6 +66,13 @@ public static class GameScene
         main.SetActive(true);
         uiRoot.SetActive(true);
         return main;
+    }
+
+    /// <summary>The player's build packs the two DLLs into Resources as text assets, where the local test reads them.</summary>
+    public static void PackDllsIntoResources()
+    {
+        foreach (string dll in new[] { "MainDll.dll", "SecurityDll.dll" })
+            File.Copy(Path.Combine(AppContext.BaseDirectory, dll), Path.Combine(Application.dataPath, "Resources", dll + ".bytes"), true);
     }
 
     static GameObject Child(GameObject parent, string name)

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -38,11 +37,7 @@ public static class Program
         }
         settings.FirstUrl = server + "/getserverdatas?language=";
         if (settings.IsLocalTest)
-        {
-            // The player's build packs the two DLLs into Resources as text assets.
-            foreach (string dll in new[] { "MainDll.dll", "SecurityDll.dll" })
-                File.Copy(Path.Combine(AppContext.BaseDirectory, dll), Path.Combine(Application.dataPath, "Resources", dll + ".bytes"), true);
-        }
+            GameScene.PackDllsIntoResources();
 
         GameScene.Build(settings);
         EngineHost.Run(seconds, true);

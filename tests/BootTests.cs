@@ -8,23 +8,19 @@ using Xunit;
 public class BootTests
 {
     static readonly Server.GameServers S = Server.GameServers.Start();
-    static readonly List<string> log = new List<string>();
-    static BootTests() { Application.logMessageReceived += (m, st, t) => { lock (log) log.Add(m); }; }
-
-    static bool Logged(string text) { lock (log) return log.Any(l => l.Contains(text)); }
     static int Got(Server.GameServers s, string path) { return s.Log.Count(l => l.Contains(path)); }
     static string Streamed(string file) { return Path.Combine(Application.dataPath, "StreamingAssets", file); }
     static void Start(Server.GameServers s, bool localTest = false)
     {
         Scene.Start(s, localTest);
-        lock (log) log.Clear();
+        Scene.ClearLog();
         s.ClearLog();
         Directory.CreateDirectory(Streamed(""));
     }
     static void Boot()
     {
         Start(S);
-        Assert.True(Scene.RunUntil(() => Logged("SdkExternalFacade.Init(1)")));
+        Assert.True(Scene.RunUntil(() => Scene.Logged("SdkExternalFacade.Init(1)")));
     }
 
     [Fact]
@@ -32,7 +28,8 @@ public class BootTests
     {
         Boot();
         string[] steps = { "获取地址成功", "Secdll下载成功", "需要下载新maindll", "读取 Maindll", "配置文件下载成功", "InitClientConfig: FunctionOpen, ClientConfig", "LoadSDK" };
-        int[] at = steps.Select(s => log.FindIndex(l => l.Contains(s))).ToArray();
+        List<string> logs = Scene.Logs();
+        int[] at = steps.Select(s => logs.FindIndex(l => l.Contains(s))).ToArray();
         Assert.DoesNotContain(-1, at);
         Assert.Equal(at.OrderBy(i => i), at);
         Assert.Equal(1, Got(S, "BaseConfig.txt"));
@@ -45,13 +42,13 @@ public class BootTests
         Start(S);
         byte[] core = Server.Cdn.EncodeCore(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "MainDll.dll")));
         File.WriteAllBytes(Streamed("MainDll.dll.bytes.core"), core);
-        Assert.True(Scene.RunUntil(() => Logged("SdkExternalFacade.Init(1)")));
-        Assert.True(Logged("不用下载新maindll"));
+        Assert.True(Scene.RunUntil(() => Scene.Logged("SdkExternalFacade.Init(1)")));
+        Assert.True(Scene.Logged("不用下载新maindll"));
         Assert.Equal(0, Got(S, "MainDll.dll.bytes.core"));
 
         Start(S);
         File.WriteAllBytes(Streamed("MainDll.dll.bytes.core"), new byte[300]);
-        Assert.True(Scene.RunUntil(() => Logged("SdkExternalFacade.Init(1)")));
+        Assert.True(Scene.RunUntil(() => Scene.Logged("SdkExternalFacade.Init(1)")));
         Assert.Equal(1, Got(S, "MainDll.dll.bytes.core"));
         Assert.Equal(core, File.ReadAllBytes(Streamed("MainDll.dll.bytes.core")));
     }
@@ -60,12 +57,11 @@ public class BootTests
     public void LocalTestTakesBothDllsFromResources()
     {
         Start(S, true);
-        foreach (string dll in new[] { "MainDll.dll", "SecurityDll.dll" })
-            File.Copy(Path.Combine(AppContext.BaseDirectory, dll), Path.Combine(Application.dataPath, "Resources", dll + ".bytes"));
-        Assert.True(Scene.RunUntil(() => Logged("SdkExternalFacade.Init(1)")));
+        GameScene.PackDllsIntoResources();
+        Assert.True(Scene.RunUntil(() => Scene.Logged("SdkExternalFacade.Init(1)")));
         Scene.Frames(50);
         Assert.Equal(0, Got(S, "MainDll.dll.bytes.core") + Got(S, "BaseConfig.txt"));
-        Assert.Equal(1, log.Count(l => l.Contains("SdkExternalFacade.Init")));
+        Assert.Equal(1, Scene.Logs().Count(l => l.Contains("SdkExternalFacade.Init")));
     }
 
     [Fact]
@@ -74,7 +70,7 @@ public class BootTests
         using (Server.GameServers empty = Server.GameServers.Start(filesDir: Scene.New()))
         {
             Start(empty);
-            Assert.True(Scene.RunUntil(() => Logged("Secdll下载失败")));
+            Assert.True(Scene.RunUntil(() => Scene.Logged("Secdll下载失败")));
             Scene.Frames(20);
             Assert.Equal(GameState.None, InitData.Instance.state);
             Assert.Equal(0, Got(empty, "BaseConfig.txt"));
@@ -106,13 +102,13 @@ public class BootTests
         string md5 = GameTools.GetMD5(Streamed("MainDll.dll.bytes.core"));
         List<UpdateFileInfo> Info(string m) => new List<UpdateFileInfo> { new UpdateFileInfo(), new UpdateFileInfo { name = "main_dll", md5 = m, size = "1" } };
         ResourcesUpdateCheck.Ins.CheckUpdate(string.Empty, Info(md5));
-        Assert.Contains("[MainDll] InitBase.Init", log);
-        Assert.True(Scene.RunUntil(() => Logged("GameAdjust.GameStart") && Got(S, "GameBaseConfig.zip") == 2));
+        Assert.Contains("[MainDll] InitBase.Init", Scene.Logs());
+        Assert.True(Scene.RunUntil(() => Scene.Logged("GameAdjust.GameStart") && Got(S, "GameBaseConfig.zip") == 2));
         Assert.Equal(1, Got(S, "MainDll.dll.bytes.core"));
 
         string dir = Scene.New();
         Boot();
-        lock (log) log.Clear();
+        Scene.ClearLog();
         using (Server.GameServers cdn = Server.GameServers.Start(filesDir: dir))
         {
             Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + cdn.HttpPort); // the CDN's host, reached as all are
@@ -120,8 +116,8 @@ public class BootTests
             ResourcesUpdateCheck.Ins.CheckRandomNameWords();
             Assert.True(Scene.RunUntil(() => Got(cdn, "/dynamic/1.0.0/MainDll.dll.bytes.core") >= 2));
             File.Copy(Path.Combine(AppContext.BaseDirectory, "MainDll.dll"), Path.Combine(dir, "MainDll.dll"));
-            Assert.True(Scene.RunUntil(() => Logged("ClientGameWords.Init")));
-            Assert.Contains("[MainDll] InitBase.Init", log);
+            Assert.True(Scene.RunUntil(() => Scene.Logged("ClientGameWords.Init")));
+            Assert.Contains("[MainDll] InitBase.Init", Scene.Logs());
             Assert.Equal(1, Got(cdn, "GameBaseConfig.zip"));
             Assert.Equal(1, Got(cdn, "GameWordsConfig.zip"));
         }

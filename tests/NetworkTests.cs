@@ -7,10 +7,6 @@ using Xunit;
 public class NetworkTests
 {
     static readonly Server.GameServers S = Server.GameServers.Start();
-    static readonly List<string> log = new List<string>();
-    static NetworkTests() { Application.logMessageReceived += (m, st, t) => { lock (log) log.Add(m); }; }
-
-    static bool Logged(string text) { lock (log) return log.Any(l => l.Contains(text)); }
     static int Got(string text) { return S.Log.Count(l => l.Contains(text)); }
     static GameSocketManager Game { get { return GameSocketManager.Instance; } }
     static GameSocketManager_Chat Chat { get { return GameSocketManager_Chat.Instance; } }
@@ -18,10 +14,10 @@ public class NetworkTests
     static void Start(string until, Action beforeFrames = null)
     {
         Scene.Start(S);
-        lock (log) log.Clear();
+        Scene.ClearLog();
         S.ClearLog();
         beforeFrames?.Invoke();
-        Assert.True(Scene.RunUntil(() => Logged(until)), until);
+        Assert.True(Scene.RunUntil(() => Scene.Logged(until)), until);
     }
 
     [Fact]
@@ -35,7 +31,7 @@ public class NetworkTests
         Game.SendMsg("{}", SocketMsgType.TIME);
         Assert.True(Scene.RunUntil(() => time != null));
         Assert.Contains("\"count\":1", time);
-        Assert.False(Logged("CastException"));
+        Assert.False(Scene.Logged("CastException"));
     }
 
     [Fact]
@@ -52,7 +48,7 @@ public class NetworkTests
         string sent = S.Log.Single(l => l.StartsWith("game: got type 5 id 1 payload"));
         Assert.Matches("\"jsessionId\":\"dev_\\d+\",\"username\":\"user_1\",\"password\":\"password_1\",\"deviceId\":\"device_1\",\"distance\":\"113.21984,22.37033\",\"country\":\"china;zhejiang\"", sent);
         Assert.Contains("\"result\":0", answer);
-        Assert.True(Logged("LoginSuccessCallBack{\"result\":0"));
+        Assert.True(Scene.Logged("LoginSuccessCallBack{\"result\":0"));
         Assert.Equal(1, Got("chat: connected"));
     }
 
@@ -69,9 +65,9 @@ public class NetworkTests
         Assert.Equal("{\"echo\":{\"a\":1}}", got[0]);
         Chat.RequestDisConnect(null);
         Assert.True(Scene.RunUntil(() => !Chat.IsSocketConnected));
-        Assert.True(Logged("[聊天服] ShutDownAndClose"));
+        Assert.True(Scene.Logged("[聊天服] ShutDownAndClose"));
         Assert.True(Game.IsSocketConnected);
-        Assert.False(Logged("CastException"));
+        Assert.False(Scene.Logged("CastException"));
     }
 
     [Fact]
@@ -80,11 +76,11 @@ public class NetworkTests
         Start("[聊天服] 启动心跳线程");
         float connectedAt = Time.time;
         Assert.True(Scene.RunUntil(() => Time.time > connectedAt + 3));
-        Assert.False(Logged("GameManager.ReConnect"));
+        Assert.False(Scene.Logged("GameManager.ReConnect"));
         int chatBeats = Got("chat: got type 101");
         InitData.Instance.ping = 1500;
         Assert.True(Scene.RunUntil(() => Got("game: connected") == 2 && Got("game: got type 5") == 2));
-        Assert.True(Logged("[MainDll] GameManager.ReConnect"));
+        Assert.True(Scene.Logged("[MainDll] GameManager.ReConnect"));
         Assert.True(Got("chat: got type 101") > chatBeats);
     }
 
@@ -128,7 +124,7 @@ public class NetworkTests
         Assert.Equal("{\"msg\":\"bye\"}", bye);
         Assert.Throws<ObjectDisposedException>(() => Game.clientSocket.client.Available);
         Scene.Frames(20);
-        Assert.False(Logged("ObjectDisposed"));
+        Assert.False(Scene.Logged("ObjectDisposed"));
     }
 
     [Fact]

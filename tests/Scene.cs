@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -12,10 +14,22 @@ using Xunit;
 /// </summary>
 static class Scene
 {
+    static readonly List<string> log = new List<string>();
+
+    static Scene() { Application.logMessageReceived += (message, stack, type) => { lock (log) log.Add(message); }; }
+
+    /// <summary>What was logged since the scene began or the log was cleared.</summary>
+    public static List<string> Logs() { lock (log) return new List<string>(log); }
+
+    public static bool Logged(string text) { lock (log) return log.Any(l => l.Contains(text)); }
+
+    public static void ClearLog() { lock (log) log.Clear(); }
+
     /// <summary>A new empty scene; dataPath is a fresh copy of the shipped Assets (Resources only), persistentDataPath empty.</summary>
     public static string New()
     {
         EngineHost.Reset();
+        ClearLog();
         string root = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         string assets = Path.Combine(root, "Assets");
         CopyDir(Path.Combine(AppContext.BaseDirectory, "Assets"), assets);

@@ -14,16 +14,9 @@ public class RankPager
     public void NextPage() { Pages++; }
 }
 
-public class SceneTests : IDisposable
+public class SceneTests
 {
-    readonly List<string> logs = new List<string>();
     GameObject main;
-
-    public SceneTests() { Application.logMessageReceived += OnLog; }
-
-    public void Dispose() { Application.logMessageReceived -= OnLog; }
-
-    void OnLog(string message, string stack, LogType type) { lock (logs) logs.Add(message); }
 
     /// <summary>The start's scene after its first frame.</summary>
     MusicManager Build(bool fresh = true)
@@ -92,7 +85,7 @@ public class SceneTests : IDisposable
         Assert.Equal("explosion", music.gameAudios[0].clip.name);
         Assert.True(music.gameAudios[0].loop);
         music.GameMusicPlay("nothere");
-        Assert.Contains("找不到音效：nothere", logs);
+        Assert.Contains("找不到音效：nothere", Scene.Logs());
 
         music.SetGameMute(true);
         music.GameMusicPlay("hit");
@@ -201,7 +194,7 @@ public class SceneTests : IDisposable
         GameUIManager ui = GameUIManager.ins;
         Assert.Same(ui.mainMenu, ui.GetUIByName("MainMenu"));
         Assert.Null(ui.GetUIByName("Camera"));
-        Assert.Contains("ui名字错误", logs);
+        Assert.Contains("ui名字错误", Scene.Logs());
         ui.HideStartPic();
         Assert.False(ui.goTe_Start.activeSelf);
 
@@ -230,7 +223,7 @@ public class SceneTests : IDisposable
         Child(other, "SmallCamera");
         GameUIManager second = other.AddComponent<GameUIManager>();
         other.SetActive(true);
-        Assert.Contains("UI 初始化失败 有重名：Panel", logs);
+        Assert.Contains("UI 初始化失败 有重名：Panel", Scene.Logs());
         Assert.Same(first, second.GetUIByName("Panel"));
         Assert.Null(second.GetUIByName("SmallCamera"));
     }
@@ -266,7 +259,7 @@ public class SceneTests : IDisposable
         last.localPosition = Vector3.zero;
         view.Press(false);
         Assert.Equal(1, RankPager.Pages);
-        Assert.Contains(logs, l => l.Contains("NullReferenceException"));
+        Assert.True(Scene.Logged("NullReferenceException"));
         Assert.Equal(new Vector3(0, -400, 0), last.localPosition);
     }
 
