@@ -110,6 +110,7 @@ public class CommonTools
 			{
 				Height = height,
 				Width = width,
+				CharacterSet = (string)strs[EncodeHintType.CHARACTER_SET],
 				Margin = 0
 			}
 		};

@@ -85,7 +85,7 @@ public class GameSocket
 
     protected void LaunchThread()
     {
-        if (receiveDataThread == null)
+        if (receiveDataThread == null || !receiveDataThread.IsAlive)
         {
             receiveDataThread = new Thread(ThreadStart);
             receiveDataThread.Start();

@@ -329,6 +329,7 @@ public class GameTools
                         File.Delete(fileName);
                     }
 
+                    Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                     using (FileStream streamWriter = File.Create(fileName))
                     {
                         while (true)

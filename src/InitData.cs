@@ -391,8 +391,8 @@ public class InitData : MonoBehaviour
 
     public void GetSecretVal()
     {
-        secretKey = "SECRET_KEY_PLACEHOLDER";
-        secretIV = "SECRET_IV_PLACEHOLDER";
+        secretKey = "SECRET_KEY_PLACEHOLDER_32_BYTES_";
+        secretIV = "IV_PLACEHOLDER16";
         payKey = "PAY_KEY_PLACEHOLDER";
 
     }

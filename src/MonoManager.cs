@@ -189,7 +189,7 @@ public class MonoManager : MonoBehaviour
 	{
 		MonoManager.ResponseHandler re = allNetHandlerDic [key];
 		if (re != null)
-			re -= handler;
+			allNetHandlerDic.Remove(key);
 	}
 
 	public void CalNetHandler(string key,Response res)

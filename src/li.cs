@@ -22,7 +22,7 @@ public class li : MonoBehaviour {
 		string qq1 = "http://wx.qlogo.cn/mmhead/USER_AVATAR_ID_PLACEHOLDER/0";
         string qq2 = "http://q.qlogo.cn/qqapp/APP_ID_PLACEHOLDER/USER_OPENID_PLACEHOLDER/100";
         StartCoroutine(DownLoad(qq1));
-        DownLoadForPost(qq2);
+        StartCoroutine(DownLoadForPost(qq2));
   
 	}
 
@@ -31,11 +31,12 @@ public class li : MonoBehaviour {
 		GUI.DrawTexture(new Rect(100, 100, 100, 100), t);
 		GUI.DrawTexture(new Rect(300, 100, 100, 100), t2);
 	}
-	private void DownLoadForPost(string p) {
+	IEnumerator DownLoadForPost(string p) {
 		WWWForm wf = new WWWForm();
 		wf.AddField("as",1);
 		// Passing a WWWForm makes the request a POST instead of a GET.
 		WWW w = new WWW(p, wf);
+		yield return w;
 		if (w.isDone&&w.error==null)
 		{
 			Debug.LogError("www.error:" + w.error);

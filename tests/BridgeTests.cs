@@ -133,7 +133,7 @@ namespace Hot
     }
 
     [Fact]
-    public void NetHandlerGetsTheResponse()
+    public void NetHandlerGetsTheResponseUntilRemoved()
     {
         MonoManager mono = Mono(true, false);
         Response got = null;
@@ -143,6 +143,12 @@ namespace Hot
         mono.CalNetHandler("login", sent);
         Assert.Same(sent, got);
         mono.RemNetHandler("login", handler);
+        Response other = null;
+        mono.RegNetHandler("login", res => other = res);
+        got = null;
+        mono.CalNetHandler("login", sent);
+        Assert.Null(got);
+        Assert.Same(sent, other);
     }
 
     [Fact]

@@ -61,8 +61,6 @@ public class FilesTests
         byte[] desBytes = SecurityManager.DesEncrypt(bytes);
         Assert.Equal(text, SecurityManager.DesDecrypt(des));
         Assert.Equal(bytes, SecurityManager.DesDecrypt(desBytes).Take(bytes.Length));
-        data.secretKey = "0123456789abcdef";
-        data.secretIV = "fedcba9876543210";
         string aes = SecurityManager.AESEncrypt(text);
         byte[] aesBytes = SecurityManager.AESEncrypt(bytes);
         Assert.Equal(text, SecurityManager.AESDecrypt(aes));
@@ -89,7 +87,7 @@ public class FilesTests
         string dir = GameTools.StreamingAssetsPathDownloadCreatPath;
         Directory.CreateDirectory(dir);
         string zip = dir + GameTools.FormateName("game_base_config");
-        File.WriteAllBytes(zip, Zip("ClientConfig.txt", "FunctionOpen.txt"));
+        File.WriteAllBytes(zip, Zip("ClientConfig.txt", "FunctionOpen.txt", "Words/Tips.txt"));
         string md5 = GameTools.GetMD5(zip);
         Assert.Equal(Convert.ToHexString(MD5.HashData(File.ReadAllBytes(zip))).ToLowerInvariant(), md5);
         Assert.Equal(md5, ResourcesTools.Ins.GetMD5(zip).Replace("-", "").ToLowerInvariant());
@@ -98,6 +96,7 @@ public class FilesTests
 
         Assert.False(File.Exists(zip));
         Assert.Equal("ClientConfig.txt", ResourcesTools.ReadFile(dir + "ClientConfig.txt"));
+        Assert.Equal("Words/Tips.txt", ResourcesTools.ReadFile(dir + "Words/Tips.txt"));
         GameTools.WriteTxtFile("a\nb", dir + "version.txt");
         Assert.Equal(new[] { "a", "b" }, GameTools.ReadFileByLines(dir + "version.txt"));
         ResourcesTools.VersionMD5SaveToTxt(md5, dir + "md5.txt");

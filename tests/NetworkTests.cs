@@ -49,6 +49,12 @@ public class NetworkTests
         Assert.Matches("\"jsessionId\":\"dev_\\d+\",\"username\":\"user_1\",\"password\":\"password_1\",\"deviceId\":\"device_1\",\"distance\":\"113.21984,22.37033\",\"country\":\"china;zhejiang\"", sent);
         Assert.Contains("\"result\":0", answer);
         Assert.True(Scene.Logged("LoginSuccessCallBack{\"result\":0"));
+        List<string> got = new List<string>();
+        Game.getMsgCallBack += m => got.Add(m.receiveData);
+        Game.SendMsg("{}", SocketMsgType.MOVE);
+        Assert.True(Scene.RunUntil(() => got.Count == 1));
+        Scene.Frames(10);
+        Assert.Equal(1, Scene.Logs().Count(l => l.StartsWith("LoginSuccessCallBack")));
         Assert.Equal(1, Got("chat: connected"));
     }
 
@@ -114,7 +120,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void DisconnectedClosesTheSocketAndEndsItsReceiving()
+    public void DisconnectedClosesTheSocketAndAReconnectReceivesAgain()
     {
         Start("[聊天服] 启动心跳线程");
         string bye = null;
@@ -125,6 +131,8 @@ public class NetworkTests
         Assert.Throws<ObjectDisposedException>(() => Game.clientSocket.client.Available);
         Scene.Frames(20);
         Assert.False(Scene.Logged("ObjectDisposed"));
+        InitData.Instance.ping = 1500;
+        Assert.True(Scene.RunUntil(() => Scene.Logs().Count(l => l.StartsWith("LoginSuccessCallBack")) == 2));
     }
 
     [Fact]

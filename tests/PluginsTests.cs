@@ -153,7 +153,7 @@ public class PluginsTests
         GameObject uiRoot = new GameObject("UI Root");
         uiRoot.AddComponent<GameUIManager>().uiRoot = uiRoot;
 
-        Texture2D qr = CommonTools.mInstance.GetErWeiMa("http://game.example/invite?id=42", 256, 256, "qr.png");
+        Texture2D qr = CommonTools.mInstance.GetErWeiMa("坦克大战 邀请码 42", 256, 256, "qr.png");
         Assert.Equal(256, qr.width);
         byte[] png = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "qr.png"));
         Texture2D read = new Texture2D(2, 2);
@@ -168,7 +168,7 @@ public class PluginsTests
                 rgba[o] = c.r; rgba[o + 1] = c.g; rgba[o + 2] = c.b; rgba[o + 3] = c.a;
             }
         Result result = new BarcodeReaderGeneric().Decode(new RGBLuminanceSource(rgba, read.width, read.height, RGBLuminanceSource.BitmapFormat.RGBA32));
-        Assert.Equal("http://game.example/invite?id=42", result?.Text);
+        Assert.Equal("坦克大战 邀请码 42", result?.Text);
 
         const string album = "/sdcard/DCIM/ARphoto/Screenshot.png";
         bool hadSdcard = Directory.Exists("/sdcard");
@@ -233,7 +233,7 @@ public class PluginsTests
     }
 
     [Fact]
-    public void AvatarIsDownloadedThroughTheProxyAndThePostOneStaysEmpty()
+    public void AvatarsAreDownloadedThroughTheProxyByGetAndByPost()
     {
         string proxy = Environment.GetEnvironmentVariable("HTTP_PROXY");
         using (Server.GameServers servers = Server.GameServers.Start())
@@ -249,8 +249,7 @@ public class PluginsTests
                 Assert.Equal(8, ((Texture)t.GetValue(avatars)).width);
                 Assert.True(servers.WaitForLog("GET http://wx.qlogo.cn/mmhead/"));
                 Assert.True(servers.WaitForLog("POST http://q.qlogo.cn/qqapp/"));
-                Scene.Frames(5);
-                Assert.Null(t2.GetValue(avatars));
+                Assert.True(Scene.RunUntil(() => t2.GetValue(avatars) != null, 5));
             }
             finally { Environment.SetEnvironmentVariable("HTTP_PROXY", proxy); }
         }

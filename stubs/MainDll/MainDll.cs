@@ -74,9 +74,17 @@ public class GameManager
     public void GameLogin()
     {
         Debug.Log("[MainDll] GameManager.GameLogin");
-        GameSocketManager.Instance.getMsgCallBack -= LoginLogicManager.Ins.LoginSuccessCallBack;
-        GameSocketManager.Instance.getMsgCallBack += LoginLogicManager.Ins.LoginSuccessCallBack;
+        GameSocketManager.Instance.getMsgCallBack -= OnLoginAnswer;
+        GameSocketManager.Instance.getMsgCallBack += OnLoginAnswer;
         LoginLogicManager.Ins.Login();
+    }
+
+    /// <summary>Only the LOGIN answer goes to LoginSuccessCallBack, once per login.</summary>
+    void OnLoginAnswer(Message msg)
+    {
+        if (msg.msgType != SocketMsgType.LOGIN) return;
+        GameSocketManager.Instance.getMsgCallBack -= OnLoginAnswer;
+        LoginLogicManager.Ins.LoginSuccessCallBack(msg);
     }
 
     public void ReConnect()

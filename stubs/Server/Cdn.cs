@@ -16,7 +16,7 @@ namespace Server
         public static readonly int[] Locations = { 1, 12, 50, 99, 125, 129, 188, 199 };
 
         /// <summary>The client's secret key string; DES uses the UTF-8 bytes of its first 8 characters.</summary>
-        public const string SecretKey = "SECRET_KEY_PLACEHOLDER";
+        public const string SecretKey = "SECRET_KEY_PLACEHOLDER_32_BYTES_";
 
         /// <summary>The int whose little-endian bytes are the first four inserted bytes (the client's GetInsertData).</summary>
         public const int InsertData = 20240601;
