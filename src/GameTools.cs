@@ -87,9 +87,9 @@ public class GameTools
         return null;
     }
 
+    static System.Random rand = new System.Random();
     public static int GetRandomIndex(int max)
     {
-        System.Random rand = new System.Random();
         return rand.Next(0, max);
     }
     #region 字符串数组操作
@@ -231,7 +231,7 @@ public class GameTools
     {
         if (name.EndsWith(".ab"))
         {
-            return name.Replace(".ab", ".zip");
+            return name.Substring(0, name.Length - ".ab".Length) + ".zip";
         }
         else
         {

@@ -170,6 +170,7 @@ public class InitData : MonoBehaviour
         testStream.SetLevel(5);
 
         testStream.Password = secretKey;
+        testStream.Close();
 
 
         TrailRenderer tb = new TrailRenderer();
@@ -377,8 +378,8 @@ public class InitData : MonoBehaviour
 
     public int GetCurOSType()
     {
-        osType = OsType.UnKnow;
-        osType = OsType.Android;
+        if (osType == OsType.UnKnow)
+            osType = Application.platform == RuntimePlatform.IPhonePlayer ? OsType.IOS : OsType.Android;
 
         return (int)osType;
     }
@@ -554,9 +555,9 @@ public class InitData : MonoBehaviour
 
             return mStrem.ToArray();
         }
-        catch (Exception)
+        catch (Exception e)
         {
-           
+            Debug.LogError(e.Message);
             return null;
         }
     }

@@ -300,6 +300,7 @@ public class MonoManager : MonoBehaviour
 			AssetBundle ab = AssetBundle.LoadFromFile (path);
 			if (ab != null) {
 				t = ab.mainAsset as TextAsset;
+				ab.Unload (false);
 			}
 		}
 

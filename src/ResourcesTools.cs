@@ -332,6 +332,10 @@ public class ResourcesTools : MonoBehaviour
                     if (callBack != null)
                         callBack();//释放只有在没错或者已经释放了才会回调 
                 }
+                else if (callBack != null)
+                {
+                    callBack();
+                }
             }
             else
             {
@@ -348,6 +352,7 @@ public class ResourcesTools : MonoBehaviour
             {
                 callBack(error, serverFilePath);
             }
+            www.Dispose();
             www = null;//下载有错误的话就把这个记录置空
             yield return 1;
         }

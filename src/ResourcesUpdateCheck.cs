@@ -287,6 +287,10 @@ public class ResourcesUpdateCheck : MonoBehaviour
                         serverInfoDic = JsonUtil.DeserializeObject<Dictionary<string, MyFileInfo>>(serverConfigVal);
                     }
                 }
+                else
+                {
+                    serverInfoDic = JsonUtil.DeserializeObject<Dictionary<string, MyFileInfo>>(serverConfigVal);
+                }
             }
             else
             {
@@ -379,6 +383,7 @@ public class ResourcesUpdateCheck : MonoBehaviour
         int uiSize = 0;
         int totalCount = 0;
         totalResourcesSize = 0;
+        totalSize = 0;
         if (peerItems.Count > 0)
         {
             for (int i = 0; i < peerItems.Count; ++i)

@@ -111,7 +111,7 @@ public class SecurityManager
         byte[] DesEncryptByte = DesEncrypt(data);
         if (DesEncryptByte != null)
         {
-            string encodeString = Encoding.UTF8.GetString(DesEncryptByte);
+            string encodeString = Convert.ToBase64String(DesEncryptByte);
             return encodeString;
         }
         return null;
@@ -256,6 +256,7 @@ public class SecurityManager
         CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(), CryptoStreamMode.Read);
         int read = 0, count;
         while ((count = cs.Read(buffer, read, buffer.Length - read)) > 0) read += count;
+        Array.Resize(ref buffer, read);
         cs.Close();
         ms.Close();
         return buffer;

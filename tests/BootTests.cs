@@ -34,6 +34,14 @@ public class BootTests
         Assert.Equal(at.OrderBy(i => i), at);
         Assert.Equal(1, Got(S, "BaseConfig.txt"));
         Assert.Equal(1, Got(S, "/dynamic/1.0.0/MainDll.dll.bytes.core"));
+
+        InitData data = InitData.Instance;
+        data.osType = Assets.Scripts.GameLogic.LevelGame.CommonDataModel.OsType.IOS;
+        Assert.Equal(2, data.GetCurOSType());
+        data.osType = 0;
+        Application.PlatformSetting = RuntimePlatform.IPhonePlayer;
+        try { Assert.Equal(2, data.GetCurOSType()); }
+        finally { Application.PlatformSetting = RuntimePlatform.LinuxPlayer; }
     }
 
     [Fact]

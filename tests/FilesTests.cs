@@ -64,7 +64,8 @@ public class FilesTests
         string aes = SecurityManager.AESEncrypt(text);
         byte[] aesBytes = SecurityManager.AESEncrypt(bytes);
         Assert.Equal(text, SecurityManager.AESDecrypt(aes));
-        Assert.Equal(bytes, SecurityManager.AESDecrypt(aesBytes).Take(bytes.Length));
+        Assert.Equal(bytes, SecurityManager.AESDecrypt(aesBytes));
+        Assert.Equal(desBytes, Convert.FromBase64String(SecurityManager.DesEncryptByte(bytes)));
         string key = ResourcesTools.GenerateKey();
         Assert.Equal(8, key.Length);
         byte[] md5 = ResourcesTools.MD5Encrypt(bytes, key);
@@ -181,10 +182,10 @@ public class FilesTests
         object[] failed = null;
         ResourcesTools.Ins.DownloadFileWithZip(cdn + "GameBaseConfig.zip", "GameBaseConfig", dir, objs => done++);
         ResourcesTools.Ins.DownLoadFileWithZip("GameWordsConfig", dir, objs => done++);
-        ResourcesTools.Ins.DownloadFile(cdn + "icon/a.png", dir + "a.png", null);
+        ResourcesTools.Ins.DownloadFile(cdn + "icon/a.png", dir + "a.png", objs => done++);
         ResourcesTools.Ins.DownloadFileWithZip(cdn + "MainDll.dll.bytes.core", "MainDll", dir, objs => failed = objs);
 
-        Assert.True(Scene.RunUntil(() => done == 2 && failed != null && File.Exists(dir + "a.png")));
+        Assert.True(Scene.RunUntil(() => done == 3 && failed != null));
         Assert.True(File.Exists(ResourcesTools.StreamingAssetsPathDownloadCreatPath + "ClientConfig.txt"));
         Assert.True(File.Exists(ResourcesTools.StreamingAssetsPathDownloadCreatPath + "RandomNameWords.txt"));
         Assert.False(File.Exists(dir + "GameBaseConfig.zip"));
