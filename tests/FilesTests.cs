@@ -185,7 +185,7 @@ public class FilesTests
         ResourcesTools.Ins.DownloadFile(cdn + "icon/a.png", dir + "a.png", objs => done++);
         ResourcesTools.Ins.DownloadFileWithZip(cdn + "MainDll.dll.bytes.core", "MainDll", dir, objs => failed = objs);
 
-        Assert.True(Scene.RunUntil(() => done == 3 && failed != null));
+        Assert.True(Scene.RunUntil(() => done == 3 && failed != null && File.Exists(dir + "a.png")));
         Assert.True(File.Exists(ResourcesTools.StreamingAssetsPathDownloadCreatPath + "ClientConfig.txt"));
         Assert.True(File.Exists(ResourcesTools.StreamingAssetsPathDownloadCreatPath + "RandomNameWords.txt"));
         Assert.False(File.Exists(dir + "GameBaseConfig.zip"));
