@@ -222,7 +222,7 @@ public class LoginLogicManager : MonoBehaviour {
                 case "宁夏回族自治区":
                     t_proivnce = "ningxia";
                     break;
-                case "新疆维吾尔族自治区":
+                case "新疆维吾尔自治区":
                     t_proivnce = "xinjian";
                     break;
                 case "台湾省":

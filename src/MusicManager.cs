@@ -144,6 +144,8 @@ public class MusicManager : MonoBehaviour
         {
             gameAudios[i].mute = mute;
         }
+        if (mainPlayerEffectAudio != null) mainPlayerEffectAudio.mute = mute;
+        if (mainPlayerFightAudio != null) mainPlayerFightAudio.mute = mute;
         effectMute = mute;
     }
 
@@ -158,7 +160,7 @@ public class MusicManager : MonoBehaviour
             Debug.LogError("找不到音效：" + name);
             return;
         }
-        // Takes the first source that is not playing; when all are busy the sound is skipped.
+        // Takes the first effect source that is not playing; when all are busy the sound is skipped.
         AudioSource source = GetFreeEffSource();
 
         if (source != null)
@@ -196,9 +198,10 @@ public class MusicManager : MonoBehaviour
         bgaudio.Stop();
     }
     //获取gameAudioSource组中的可用的AudioSource（isPlaying==false）
+    // gameAudios[0] holds the in-game music (see ToggleBGMusic), so effects start at index 1.
     public AudioSource GetFreeEffSource()
     {
-        for (int i = 0; i < gameAudios.Length; i++)
+        for (int i = 1; i < gameAudios.Length; i++)
         {
             if (gameAudios[i].isPlaying == false)
             {

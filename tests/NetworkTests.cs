@@ -143,6 +143,7 @@ public class NetworkTests
         string Country(string country, string province) { login.mCountry = country; login.mProvice = province; return login.GetNeedCountry(); }
         Assert.Equal("china;beijing", Country("中国", "北京市"));
         Assert.Equal("china;shannxi", Country("中国", "陕西省"));
+        Assert.Equal("china;xinjian", Country("中国", "新疆维吾尔自治区"));
         Assert.Equal("UnknownArea", Country("中国", "北京"));
         Assert.Equal("UnknownArea", Country("中国", null));
         Assert.Equal("UnknownArea", Country(string.Empty, "浙江省"));

@@ -75,22 +75,22 @@ public class SceneTests
         MusicManager music = Build();
         music.SetGameVolume(70);
         music.GameMusicPlay("dead");
-        for (int i = 0; i < 3; i++) music.GameMusicPlay("hit");
+        for (int i = 0; i < 2; i++) music.GameMusicPlay("hit");
         music.GameMusicPlay("explosion");
-        Assert.Equal(new[] { "dead", "hit", "hit", "hit" }, music.gameAudios.Select(a => a.clip.name));
-        Assert.All(music.gameAudios, a => Assert.True(a.isPlaying && a.volume == 0.7f && !a.loop));
+        Assert.Equal(new[] { "dead", "hit", "hit" }, music.gameAudios.Skip(1).Select(a => a.clip.name));
+        Assert.All(music.gameAudios.Skip(1), a => Assert.True(a.isPlaying && a.volume == 0.7f && !a.loop));
 
         Seconds(0.3f);
         music.GameMusicPlay("explosion", true);
-        Assert.Equal("explosion", music.gameAudios[0].clip.name);
-        Assert.True(music.gameAudios[0].loop);
+        Assert.Equal("explosion", music.gameAudios[1].clip.name);
+        Assert.True(music.gameAudios[1].loop);
         music.GameMusicPlay("nothere");
         Assert.Contains("找不到音效：nothere", Scene.Logs());
 
         music.SetGameMute(true);
         music.GameMusicPlay("hit");
         music.PlayFightAudioByName("hit");
-        Assert.False(music.gameAudios[1].isPlaying || music.mainPlayerFightAudio.isPlaying);
+        Assert.False(music.gameAudios[2].isPlaying || music.mainPlayerFightAudio.isPlaying);
 
         music.SetBGVolume(30);
         music.BGMusicPlay("LevelUp");
@@ -112,18 +112,25 @@ public class SceneTests
         music.PlayeAudioByType(Sounds.SmallExplosion, false);
         Assert.Equal("hit", music.mainPlayerFightAudio.clip.name);
         Assert.Equal("LevelUp", music.mainPlayerEffectAudio.clip.name);
-        Assert.Equal("littlebomb", music.gameAudios[0].clip.name);
+        Assert.Equal("littlebomb", music.gameAudios[1].clip.name);
 
         music.PlayEffectAudioByName("AddHp", true);
         Seconds(0.4f);
         Assert.True(music.mainPlayerEffectAudio.isPlaying);
+        music.SetGameMute(true);
+        Assert.True(music.mainPlayerEffectAudio.mute && music.mainPlayerFightAudio.mute);
+        music.SetGameMute(false);
         music.StopEffectAudio();
         Assert.False(music.mainPlayerEffectAudio.isPlaying || music.mainPlayerEffectAudio.loop);
 
+        music.gameAudios[0].clip = (AudioClip)Resources.Load("AudioClips/landmine");
+        music.gameAudios[0].loop = true;
         music.BGMusicPlay("dead");
-        music.GameMusicPlay("hit", true);
+        music.ToggleBGMusic(Sounds.MainMenuBGM);
+        music.GameMusicPlay("hit");
         music.ToggleBGMusic(Sounds.GameBGM);
-        Assert.True(!music.bgaudio.isPlaying && music.gameAudios[0].isPlaying);
+        Assert.True(!music.bgaudio.isPlaying && music.gameAudios[0].isPlaying && music.gameAudios[0].loop);
+        Assert.Equal("landmine", music.gameAudios[0].clip.name);
         music.ToggleBGMusic(Sounds.MainMenuBGM);
         Assert.True(music.bgaudio.isPlaying && !music.gameAudios[0].isPlaying);
     }
