@@ -354,9 +354,9 @@ public class MyJsonConvert {
 			return JsonUtil.SerializeObject(data);
 		}
 		string result;
-		// The route is picked by name. Any runtime type whose full name contains "List" is written
-		// as a JSON array, and everything else is written as an object.
-		if(data.GetType().FullName.Contains("List")) {
+		// The route is picked by name. A runtime List type is written as a JSON array, and
+		// everything else, maps of lists included, is written as an object.
+		if(data.GetType().FullName.StartsWith("System.Collections.Generic.List")) {
 			JsonNode_Array array = FromObjToJsonNodeArray(data);
 			result = array.ToString();
 		}
@@ -418,6 +418,14 @@ public class MyJsonConvert {
 				}
 				return result;
 			}
+			else if(data.GetType() == typeof(Dictionary<string, List<CLRSharp_Instance>>) || data.GetType() == typeof(Dictionary<string, List<string>>)
+				|| data.GetType() == typeof(Dictionary<string, List<int>>)) {
+				// Maps whose values are lists, as the reader reads them: each list goes through the array writer.
+				foreach(System.Collections.DictionaryEntry kv in (System.Collections.IDictionary)data) {
+					result.SetDictValue((string)kv.Key, FromObjToJsonNodeArray(kv.Value));
+				}
+				return result;
+			}
 			else
 				return result;
 		} else {
@@ -435,6 +443,8 @@ public class MyJsonConvert {
 					result[name] = new JsonNode_ValueString(clrObj.Fields[name].ToString());
 				} else if (field.FieldType.TypeForSystem == typeof(System.Int32)) {
 					result[name] = new JsonNode_ValueNumber((int)clrObj.Fields[name]);
+				} else if (field.FieldType.TypeForSystem == typeof(System.Int64)) {
+					result[name] = new JsonNode_ValueNumber((long)clrObj.Fields[name]);
 				} else if (field.FieldType.TypeForSystem == typeof(System.Boolean)) {
 					// The bool is written through the number node's constructor.
 					result[name] = new JsonNode_ValueNumber((bool)clrObj.Fields[name]);
@@ -442,7 +452,9 @@ public class MyJsonConvert {
 					result[name] = new JsonNode_ValueNumber((float)clrObj.Fields[name]);
 				} else if (field.FieldType.TypeForSystem == typeof(System.Double)) {
 					result[name] = new JsonNode_ValueNumber((double)clrObj.Fields[name]);
-				} else if (field.FieldType.FullName.Contains("List")) {
+				} else if (field.FieldType.TypeForSystem == typeof(CLRSharp.CLRSharp_Instance)) {
+					result[name] = FromObjToJsonNodeObject(clrObj.Fields[name]);
+				} else if (field.FieldType.FullName.StartsWith("System.Collections.Generic.List") || field.FieldType.TypeForSystem.IsArray) {
 					result[name] = FromObjToJsonNodeArray(clrObj.Fields[name]);
 				} else if (field.FieldType.FullName.Contains("Dictionary")) {
 					result[name] = FromObjToJsonNodeObject(clrObj.Fields[name]);
@@ -458,6 +470,12 @@ public class MyJsonConvert {
 	/// </summary>
 	static JsonNode_Array FromObjToJsonNodeArray(object data) {
 		JsonNode_Array result = new JsonNode_Array();
+		// Arrays are written as lists of the same items, the form the reader's array branches read.
+		if(data is string[]) data = new List<string>((string[])data);
+		else if(data is int[]) data = new List<int>((int[])data);
+		else if(data is float[]) data = new List<float>((float[])data);
+		else if(data is double[]) data = new List<double>((double[])data);
+		else if(data is CLRSharp_Instance[]) data = new List<CLRSharp_Instance>((CLRSharp_Instance[])data);
 		if(data.GetType() == typeof(List<string>)) {
 			List<string> tempList = data as List<string>;
 			foreach(var item in tempList) {

@@ -252,6 +252,11 @@ namespace Hot
         Assert.Equal("e", ((Dictionary<string, List<string>>)f["dls"])["d"][0]);
         var one = (CLRSharp_Instance)f["one"];
         Assert.Equal(new object[] { "Hot.Item", "o", 3 }, new[] { one.type.FullName, one.Fields["name"], one.Fields["id"] });
+
+        string back = MyJsonConvert.FromObjToJson(all);
+        foreach (string part in new[] { "\"l\":12345678901234,", "\"ia\":[3],", "\"arr\":[{\"id\":8,", "\"groups\":{\"g\":[{\"id\":5,", "\"dls\":{\"d\":[\"e\"]}", "\"one\":{\"id\":3,\"name\":\"o\"," })
+            Assert.Contains(part, back);
+        Assert.Equal(back, MyJsonConvert.FromObjToJson(MyJsonConvert.FromJsonToObjT<CLRSharp_Instance>(mono.env.GetType("Hot.All"), back)));
     }
 
     [Fact]
