@@ -174,9 +174,10 @@ public class GameobjectManager : MonoBehaviour
     /// </summary>
     public void ShowMessageTip(string message, GameObject _parent,bool local = false)
     {
-        // The name-based StopCoroutine matches the name-based StartCoroutine below, so a new tip
-        // restarts the 1.5 s countdown instead of an older timer removing it early.
+        // The name-based StopCoroutine calls match the name-based StartCoroutine calls, so a new tip
+        // restarts the 1.5 s countdown instead of an older timer, of either kind, removing it early.
         StopCoroutine("ShowMessage");
+        StopCoroutine("ShowMessageByTime");
         // The tip object is reused while it exists: parent and position are applied only when it
         // is first created, and later calls just replace the text.
         if (MessageTipObj == null)
@@ -234,6 +235,7 @@ public class GameobjectManager : MonoBehaviour
         // before the restart so the new duration is used.
         time = _time;
         StopCoroutine("ShowMessageByTime");
+        StopCoroutine("ShowMessage");
         if (MessageTipObj == null)
         {
             //加载资源

@@ -180,7 +180,7 @@ public class PluginUnit_HeadPortrait : MonoBehaviour
         try
         {
             // pluginObj is needed by OpenPhoto and OpenCamera. Until this succeeds, those calls
-            // throw.
+            // do nothing.
             pluginObj = pluginClass.CallStatic<AndroidJavaObject>("getInstance");
             if (pluginObj != null)
             {
@@ -205,7 +205,8 @@ public class PluginUnit_HeadPortrait : MonoBehaviour
     {
         if (this.CurOSType == OsType.Android)
         {
-            pluginObj.Call("TakePhoto", "takeSave");
+            if (pluginObj != null)
+                pluginObj.Call("TakePhoto", "takeSave");
         }
         else if (this.CurOSType == OsType.IOS)
         {
@@ -219,7 +220,8 @@ public class PluginUnit_HeadPortrait : MonoBehaviour
     {
         if (this.CurOSType == OsType.Android)
         {
-            pluginObj.Call("TakePhoto", "takePhoto");
+            if (pluginObj != null)
+                pluginObj.Call("TakePhoto", "takePhoto");
         }
     }
 
@@ -241,7 +243,7 @@ public class PluginUnit_HeadPortrait : MonoBehaviour
         yield return www;
         Texture2D texture = www.texture;
 
-        if (www.texture != null)
+        if (texture != null)
         {
             // The callback receives both the texture and its full file path.
             MonoManager.Ins.CallMethod(texture, Application.persistentDataPath + "/" + name, "SelectPhotoFinishCallBack");
@@ -252,6 +254,7 @@ public class PluginUnit_HeadPortrait : MonoBehaviour
         {
             Debuger.Deb.LogError("从手机上获取头像失败");
         }
+        www.Dispose();
         
     }
 }

@@ -92,6 +92,7 @@ public class UICompent : MonoBehaviour
         InitToggle();
         InitUguiDropdownList();
         InitUguiText();
+        hasInited = true;
     }
     //UGUI组件 Text的初始化函数
     void InitUguiText()
@@ -540,6 +541,8 @@ public class UICompent : MonoBehaviour
         positions.Clear();
         alphas.Clear();
         toggles.Clear();
+        ugui_DropdownList.Clear();
+        ugui_Text.Clear();
 
         panelDic.Clear();
         labelDic.Clear();
@@ -555,5 +558,7 @@ public class UICompent : MonoBehaviour
         tweenScaletDic.Clear();
         tweenPositionDic.Clear();
         toggleDic.Clear();
+        uguiDropdownListDic.Clear();
+        uguiTextDic.Clear();
     }
 }

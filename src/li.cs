@@ -48,6 +48,7 @@ public class li : MonoBehaviour {
 				}
 
 		}
+		w.Dispose();
 	}
 
 
@@ -65,8 +66,8 @@ public class li : MonoBehaviour {
 				{
 					Debug.LogError("头像不为空 , "+ www.progress);
 				}
-                www.Dispose();
 		}
+		www.Dispose();
 	
 	}
 
@@ -83,8 +84,8 @@ public class li : MonoBehaviour {
 				{
 					Debug.LogError("头像不为空 , "+ www.progress);
 				}
-              www.Dispose();
 		}
+		www.Dispose();
 	
 	}
 
