@@ -55,7 +55,7 @@ public class GameSocket
         }
         catch (System.Exception e)
         {
-
+            CheckException(SocketMsgType.ERROR, e);
         }
     }
 
@@ -88,6 +88,7 @@ public class GameSocket
         if (receiveDataThread == null || !receiveDataThread.IsAlive)
         {
             receiveDataThread = new Thread(ThreadStart);
+            receiveDataThread.IsBackground = true;
             receiveDataThread.Start();
         }
     }
@@ -170,6 +171,7 @@ public class GameSocket
         try
         {
             Message sendMsg = (Message)ar.AsyncState;
+            sendMsg.workSocket.EndSend(ar);
             if (sendMsg.msgType == SocketMsgType.HEART_BEAT)
             {
                 GameSocketManager.Instance.sendHeartCount++;
@@ -177,6 +179,7 @@ public class GameSocket
         }
         catch (Exception ex)
         {
+            CheckException(SocketMsgType.ERROR, ex);
         }
     }
 
@@ -229,7 +232,16 @@ public class GameSocket
         {
             processMsgTime = System.DateTime.Now.Millisecond;
             Message msg = (Message)ar.AsyncState;
-            int byteCount = msg.workSocket.EndReceive(ar);
+            int byteCount;
+            try
+            {
+                byteCount = msg.workSocket.EndReceive(ar);
+            }
+            catch (Exception ex)
+            {
+                CheckException(SocketMsgType.ERROR, ex);
+                return;
+            }
             msg.buffer = GameTools.Instance.SplitArray(msg.buffer, 0, byteCount - 1);
             datas.Add(msg.msgId, msg.buffer);
             GameSocketManager.Instance.leftNeedProcessMessageCount = datas.Count;
@@ -272,7 +284,7 @@ public class GameSocket
             case MessageState.Full:
                 Message msg = GameSocketManager.Instance.GetMsg(nowBytes);
                 msg.buffer = nowBytes;
-                nowBytes = GameTools.Instance.SplitArray(nowBytes, 0, length - 1);
+                nowBytes = GameTools.Instance.SplitArray(nowBytes, length, nowBytes.Length - 1);
                 if (OnReceiveData != null && msg.receiveData.Length > 0)
                 {
                     OnReceiveData(this, new GameSocketOnReceiveDataEvent(msg));
@@ -419,6 +431,10 @@ public class GameSocket
         }
         catch (Exception ex)
         {
+            if (client != null)
+            {
+                client.Close();
+            }
             CheckException(SocketMsgType.ERROR, ex);
         }
     }

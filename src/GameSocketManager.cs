@@ -105,6 +105,11 @@ public class GameSocketManager : MonoBehaviour
         Debug.Log("断开连接");
 	}
 
+    void OnDestroy()
+    {
+        heartThread = null;
+    }
+
     public float sendTime;
     public float tempAddTime = 0;
     public float receiveTime;
@@ -221,13 +226,14 @@ public class GameSocketManager : MonoBehaviour
         if (heartThread == null)
         {
             heartThread = new Thread(SendHeartThread);
+            heartThread.IsBackground = true;
             heartThread.Start();
         }
 	}
 
     protected virtual void SendHeartThread()
     {
-        while (true)
+        while (heartThread != null)
         {
             if (isSocketConnected)
             {
@@ -244,7 +250,7 @@ public class GameSocketManager : MonoBehaviour
     {
         Dictionary<string, string> dic = new Dictionary<string, string>();
         dic.Add("msg", "aa");
-        string message = JsonUtility.ToJson(dic);
+        string message = JsonUtil.SerializeObject(dic);
         clientSocket.SendMsg(message, SocketMsgType.HEART_BEAT, null);
         heartDelay = System.DateTime.Now.Millisecond;
     }
@@ -254,7 +260,7 @@ public class GameSocketManager : MonoBehaviour
     {
         Dictionary<string, string> dic = new Dictionary<string, string>();
         dic.Add("msg", "Ready Reconnect");
-        string message = JsonUtility.ToJson(dic);
+        string message = JsonUtil.SerializeObject(dic);
         clientSocket.SendMsg(message, SocketMsgType.HEART_BEAT, null);
         heartDelay = System.DateTime.Now.Millisecond;
     }

@@ -105,7 +105,7 @@ public class GameSocketManager_Chat : GameSocketManager
     {
         Dictionary<string, string> dic = new Dictionary<string, string>();
         dic.Add("msg", "aa");
-        string message = JsonUtility.ToJson(dic);
+        string message = JsonUtil.SerializeObject(dic);
         clientSocket.SendMsg(message, SocketMsgType.CHATSERVER_HEART_BEAT, null);
         heartDelay = System.DateTime.Now.Millisecond;
     }
@@ -115,14 +115,14 @@ public class GameSocketManager_Chat : GameSocketManager
     {
         Dictionary<string, string> dic = new Dictionary<string, string>();
         dic.Add("msg", "Ready Reconnect");
-        string message = JsonUtility.ToJson(dic);
+        string message = JsonUtil.SerializeObject(dic);
         clientSocket.SendMsg(message, SocketMsgType.CHATSERVER_HEART_BEAT, null);
         heartDelay = System.DateTime.Now.Millisecond;
     }
 
     override protected void SendHeartThread()
     {
-        while (true)
+        while (heartThread != null)
         {
             if (isSocketConnected)
             {

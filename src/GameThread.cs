@@ -43,6 +43,7 @@ public class GameThread
         if (timeThread == null)
         {
             timeThread = new Thread(new ThreadStart(TimeThreadStart));
+            timeThread.IsBackground = true;
             timeThread.Start();
         }
     }
@@ -60,10 +61,11 @@ public class GameThread
     /// </summary>
     private void TimeThreadStart()
     {
+        System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
         while (true)
         {
             Thread.Sleep(1);
-            realtimeSinceStartup++;
+            realtimeSinceStartup = watch.ElapsedMilliseconds;
         }
     }
 }

@@ -32,7 +32,7 @@ public class Task
     {
         get
         {
-            return state.isRunning;
+            return state != null && state.isRunning;
         }
     }
 
@@ -40,7 +40,7 @@ public class Task
     {
         get
         {
-            return state.isStopped;
+            return state != null && state.isStopped;
         }
     }
 
@@ -48,7 +48,7 @@ public class Task
     {
         get
         {
-            return state.isPaused;
+            return state != null && state.isPaused;
         }
     }
 
@@ -188,12 +188,15 @@ public class TaskManager : MonoBehaviour
 
         public void DelayStart(float delayTime)
         {
+            stoped = false;
             TaskManager.Instance.StartCoroutine(ExcDelayStart(delayTime));
         }
 
         IEnumerator ExcDelayStart(float delayTime)
         {
             yield return new WaitForSeconds(delayTime);
+            if (stoped)
+                yield break;
 
             running = true;
             pause = false;

@@ -70,6 +70,16 @@ public class BuildTests
         Scene.Frames(5);
         Assert.True(second.isStopped);
         Assert.True(stopped.Count <= 1);
+
+        List<int> delayed = new List<int>();
+        Task third = new Task(Count(delayed));
+        third.state.DelayStart(0.1f);
+        third.Stop();
+        Scene.Frames(10);
+        Assert.Empty(delayed);
+        third.state.DelayStart(0.1f);
+        Scene.Frames(20);
+        Assert.Equal(5, delayed.Count);
     }
 
     static IEnumerator Count(List<int> steps)

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +36,10 @@ public class NetworkTests
         Assert.True(Scene.RunUntil(() => time != null));
         Assert.Contains("\"count\":1", time);
         Assert.False(Scene.Logged("CastException"));
+        Thread beat = (Thread)typeof(GameSocketManager).GetField("heartThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+        Assert.True(beat.IsBackground);
+        Scene.New();
+        Assert.True(beat.Join(2000));
     }
 
     [Fact]
@@ -88,6 +96,7 @@ public class NetworkTests
         Assert.True(Scene.RunUntil(() => Got("game: connected") == 2 && Got("game: got type 5") == 2));
         Assert.True(Scene.Logged("[MainDll] GameManager.ReConnect"));
         Assert.True(Got("chat: got type 101") > chatBeats);
+        Assert.True(Scene.RunUntil(() => Got("type 2 id -1 payload {\"msg\":\"Ready Reconnect\"}") >= 1 && Got("payload {\"msg\":\"Ready Reconnect\"}") >= 2));
     }
 
     [Fact]
@@ -133,6 +142,34 @@ public class NetworkTests
         Assert.False(Scene.Logged("ObjectDisposed"));
         InitData.Instance.ping = 1500;
         Assert.True(Scene.RunUntil(() => Scene.Logs().Count(l => l.StartsWith("LoginSuccessCallBack")) == 2));
+    }
+
+    [Fact]
+    public void AResetConnectionReportsTheFailedReceiveAndSends()
+    {
+        Scene.New();
+        Assert.NotNull(Game);
+        List<Exception> errors = new List<Exception>();
+        GameSocket socket = new GameSocket();
+        socket.OnError += (s, e) => { lock (errors) errors.Add(e.msg.exception); };
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Server.ReceiveBufferSize = 2048;
+        listener.Start();
+        foreach (string callback in new[] { "ReceiveCallback", "SendCallback" })
+        {
+            socket.curMsg = null;
+            socket.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            Socket peer = listener.AcceptSocket();
+            Assert.True(Scene.RunUntil(() => socket.curMsg != null));
+            socket.client.SendBufferSize = 2048;
+            if (callback == "ReceiveCallback") socket.Receive(new Message { workSocket = socket.client, msgId = 1 });
+            else for (int i = 0; i < 20; i++) socket.SendMsg(new string('a', 20000), SocketMsgType.MOVE, null);
+            peer.LingerState = new LingerOption(true, 0);
+            peer.Close();
+            Assert.True(Scene.RunUntil(() => { lock (errors) return errors.Any(e => e.StackTrace.Contains(callback)); }), callback);
+        }
+        listener.Stop();
+        socket.ShutDownAndClose();
     }
 
     [Fact]

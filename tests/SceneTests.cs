@@ -268,9 +268,11 @@ public class SceneTests
     {
         Build();
         GameThread.Instance.LaunchThread();
+        var watch = System.Diagnostics.Stopwatch.StartNew();
         float before = GameThread.Instance.CurTime;
-        System.Threading.Thread.Sleep(50);
-        Assert.True(GameThread.Instance.CurTime > before);
+        System.Threading.Thread.Sleep(500);
+        Assert.True(GameThread.Instance.CurTime - before >= 0.95f * watch.ElapsedMilliseconds / 1000);
+        Assert.True(((System.Threading.Thread)typeof(GameThread).GetField("timeThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameThread.Instance)).IsBackground);
 
         GameBaseSetting setting = GameBaseSetting.Ins;
         Assert.Equal(1f / 25, setting.PerFrameTime);
