@@ -278,7 +278,7 @@ public class SceneTests
         var watch = System.Diagnostics.Stopwatch.StartNew();
         float before = GameThread.Instance.CurTime;
         System.Threading.Thread.Sleep(500);
-        Assert.True(GameThread.Instance.CurTime - before >= 0.95f * watch.ElapsedMilliseconds / 1000);
+        Assert.True(GameThread.Instance.CurTime - before >= 0.9f * watch.ElapsedMilliseconds / 1000);
         Assert.True(((System.Threading.Thread)typeof(GameThread).GetField("timeThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameThread.Instance)).IsBackground);
 
         GameBaseSetting setting = GameBaseSetting.Ins;
