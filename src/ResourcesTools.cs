@@ -329,13 +329,9 @@ public class ResourcesTools : MonoBehaviour
                 {
                     GameTools.Decompress(localFilePath, StreamingAssetsPathDownloadCreatPath, string.Empty);
                     yield return 1;
-                    if (callBack != null)
-                        callBack();//释放只有在没错或者已经释放了才会回调 
                 }
-                else if (callBack != null)
-                {
-                    callBack();
-                }
+                if (callBack != null)
+                    callBack();//释放只有在没错或者已经释放了才会回调 
             }
             else
             {
