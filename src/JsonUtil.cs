@@ -1,5 +1,5 @@
 using System;
-using LitJsonGT;
+using LitJson;
 
 /// <summary>
 /// json序列化和反序列化
