@@ -82,12 +82,12 @@ public class CommonTools
 
 		if (ErWeiMaContent != null)
 		{
-			Dictionary<EncodeHintType, object> StrType = new Dictionary<EncodeHintType, object>();
-			StrType.Add(EncodeHintType.CHARACTER_SET, "utf-8");//编码
-			StrType.Add(EncodeHintType.MARGIN, 10);
+			Dictionary<EncodeHintType, object> hints = new Dictionary<EncodeHintType, object>();
+			hints.Add(EncodeHintType.CHARACTER_SET, "utf-8");//编码
+			hints.Add(EncodeHintType.MARGIN, 10);
 			// SetPixels32 needs exactly width*height colours, so Encode must return an array of
 			// the texture's own size.
-			Color32[] col = Encode(ErWeiMaContent, encoded.width, encoded.height, StrType);
+			Color32[] col = Encode(ErWeiMaContent, encoded.width, encoded.height, hints);
 			encoded.SetPixels32(col);
 			encoded.Apply();
 			var bytes = encoded.EncodeToPNG();//二维码的图片
@@ -101,7 +101,7 @@ public class CommonTools
 	/// <param name="width">宽</param>
 	/// <param name="height">高</param>
 	/// <returns></returns>
-	private static Color32[] Encode(string textForEncoding, int width, int height, Dictionary<EncodeHintType, object> strs)
+	private static Color32[] Encode(string textForEncoding, int width, int height, Dictionary<EncodeHintType, object> hints)
 	{
 		var writer = new BarcodeWriter
 		{
@@ -110,12 +110,11 @@ public class CommonTools
 			{
 				Height = height,
 				Width = width,
-				CharacterSet = (string)strs[EncodeHintType.CHARACTER_SET],
+				CharacterSet = (string)hints[EncodeHintType.CHARACTER_SET],
 				Margin = 0
 			}
 		};
-		var data = writer.Write(textForEncoding);
-		return data;
+		return writer.Write(textForEncoding);
 
 	}
 	#endregion
@@ -192,16 +191,16 @@ public class CommonTools
 	/// </summary>
 	public void CopyToClipboard(string input)
 	{
-		AndroidJavaObject mBanner = new AndroidJavaObject("com.zalvato.velrivex.ClipboardTools");
-		AndroidJavaClass activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+		AndroidJavaObject clipboardTools = new AndroidJavaObject("com.zalvato.velrivex.ClipboardTools");
+		AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		// Without a current activity there is nothing to pass to the plugin, so the copy is
 		// skipped silently.
-		AndroidJavaObject currentActivity = activity.GetStatic<AndroidJavaObject>("currentActivity");
+		AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 		if (currentActivity == null)
 		{
 			return;
 		}
-		mBanner.Call("copyTextToClipboard", currentActivity, input);
+		clipboardTools.Call("copyTextToClipboard", currentActivity, input);
 
 	}
 	/// <summary>
@@ -218,11 +217,11 @@ public class CommonTools
 			if (!File.Exists(path))
 			{
 				Debug.LogError("文件不存在");
-				Texture2D tt = Resources.Load("Texture/ShareImg/test") as Texture2D;
+				Texture2D shareImg = Resources.Load("Texture/ShareImg/test") as Texture2D;
 
 				// EncodeToPNG needs the resource to exist and to be imported as readable. A
-				// missing resource makes tt null.
-				byte[] bytes = tt.EncodeToPNG();
+				// missing resource makes shareImg null.
+				byte[] bytes = shareImg.EncodeToPNG();
 				//绘制完之后写入二进制文件
 				Debug.LogError("开始进行写入沙盒");
 				File.WriteAllBytes(path, bytes);
