@@ -19,10 +19,10 @@ public class li : MonoBehaviour {
 	}
 
 	private void StartD() {
-		string qq1 = "http://wx.qlogo.cn/mmhead/USER_AVATAR_ID_PLACEHOLDER/0";
-        string qq2 = "http://q.qlogo.cn/qqapp/APP_ID_PLACEHOLDER/USER_OPENID_PLACEHOLDER/100";
-        StartCoroutine(DownLoad(qq1));
-        StartCoroutine(DownLoadForPost(qq2));
+		string wxAvatarUrl = "http://wx.qlogo.cn/mmhead/USER_AVATAR_ID_PLACEHOLDER/0";
+        string qqAvatarUrl = "http://q.qlogo.cn/qqapp/APP_ID_PLACEHOLDER/USER_OPENID_PLACEHOLDER/100";
+        StartCoroutine(DownLoad(wxAvatarUrl));
+        StartCoroutine(DownLoadForPost(qqAvatarUrl));
   
 	}
 
@@ -31,37 +31,35 @@ public class li : MonoBehaviour {
 		GUI.DrawTexture(new Rect(100, 100, 100, 100), t);
 		GUI.DrawTexture(new Rect(300, 100, 100, 100), t2);
 	}
-	IEnumerator DownLoadForPost(string p) {
-		WWWForm wf = new WWWForm();
-		wf.AddField("as",1);
+	IEnumerator DownLoadForPost(string url) {
+		WWWForm form = new WWWForm();
+		form.AddField("as",1);
 		// Passing a WWWForm makes the request a POST instead of a GET.
-		WWW w = new WWW(p, wf);
-		yield return w;
-		if (w.isDone&&w.error==null)
+		WWW www = new WWW(url, form);
+		yield return www;
+		if (www.isDone&&www.error==null)
 		{
-			Debug.LogError("www.error:" + w.error);
-            Texture2D texture2D = w.texture;
-			 t2 = texture2D;
-				if (w.texture!=null)
+			Debug.LogError("www.error:" + www.error);
+            t2 = www.texture;
+				if (www.texture!=null)
 				{
-					Debug.LogError("头像不为空 , "+ w.progress);
+					Debug.LogError("头像不为空 , "+ www.progress);
 				}
 
 		}
-		w.Dispose();
+		www.Dispose();
 	}
 
 
-	IEnumerator DownLoad(string p) {
-		WWW www = new WWW(p);
+	IEnumerator DownLoad(string url) {
+		WWW www = new WWW(url);
 		// Suspends the coroutine until the request completes, so the checks below see a finished
 		// result.
 		yield return www;
 		if (www.isDone&&www.error==null)
 		{
 			Debug.LogError("www.error:" + www.error);
-           Texture2D texture2D = www.texture;
-           	t = texture2D;
+           t = www.texture;
 				if (www.texture!=null)
 				{
 					Debug.LogError("头像不为空 , "+ www.progress);
@@ -71,15 +69,14 @@ public class li : MonoBehaviour {
 	
 	}
 
-	IEnumerator DownLoad2(string p) {
-		WWW www = new WWW(p);
+	IEnumerator DownLoad2(string url) {
+		WWW www = new WWW(url);
 		yield return www;
 		if (www.isDone&&www.error==null)
 		{
 			Debug.LogError("www.error:" + www.error);
 			
-			 Texture2D texture2D = www.texture;
-			 t2 = texture2D;
+			 t2 = www.texture;
 				if (www.texture!=null)
 				{
 					Debug.LogError("头像不为空 , "+ www.progress);
