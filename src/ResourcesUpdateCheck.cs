@@ -56,7 +56,7 @@ public class ResourcesUpdateCheck : MonoBehaviour
     Dictionary<string, MyFileInfo> localInfoDic = new Dictionary<string, MyFileInfo>();
     Dictionary<string, MyFileInfo> hasDownloadFileDic = new Dictionary<string, MyFileInfo>();
     int hasDownloadResourcesSize = 0;
-    private bool IsDoading;
+    private bool isDownloading;
     private bool MyBaseConfigZip;
     private bool MyGameWords;
     string readPath;
@@ -147,15 +147,15 @@ public class ResourcesUpdateCheck : MonoBehaviour
         if (IsNeedDownLoad)
         {
             readPath = GameTools.StreamingAssetsPathDownloadCreatPath + MainDllFileName;
-            UpdateFileInfo pinfo = GetServerMainDllInfo();
-            PeerItem curDownloadPeer = new PeerItem();
-            curDownloadPeer.url = AddressManager.ins.CDNUrl + "/" + AddressManager.ins.DynamicUri + "/" + MainDllFileName+"?random="+Random.Range(int.MinValue, int.MaxValue);
-            curDownloadPeer.fileName = MainDllFileName;
-            curDownloadPeer.saveDir = ResourcesDownloader.StreamingAssetsPathDownloadCreatPath;
-            curDownloadPeer.downloadType = DownloadType.MainDll;
-            curDownloadPeer.callBack = OnDownloadFinished;
-            curDownloadPeer.size = int.Parse(pinfo.size);
-            peerItems.Add(curDownloadPeer);
+            UpdateFileInfo mainDllInfo = GetServerMainDllInfo();
+            PeerItem peer = new PeerItem();
+            peer.url = AddressManager.ins.CDNUrl + "/" + AddressManager.ins.DynamicUri + "/" + MainDllFileName+"?random="+Random.Range(int.MinValue, int.MaxValue);
+            peer.fileName = MainDllFileName;
+            peer.saveDir = ResourcesDownloader.StreamingAssetsPathDownloadCreatPath;
+            peer.downloadType = DownloadType.MainDll;
+            peer.callBack = OnDownloadFinished;
+            peer.size = int.Parse(mainDllInfo.size);
+            peerItems.Add(peer);
         }
         else
         {
@@ -195,15 +195,15 @@ public class ResourcesUpdateCheck : MonoBehaviour
 
     public bool CheckGameBaseConfig()
     {
-        PeerItem curDownloadPeer = new PeerItem();
-        curDownloadPeer.url = AddressManager.ins.CDNUrl + "/" + GameBaseConfigName+"?random="+Random.Range(int.MinValue, int.MaxValue);
-        Debug.LogError("下载配置文件:" + curDownloadPeer.url);
-        curDownloadPeer.fileName = GameBaseConfigName;
-        curDownloadPeer.saveDir = ResourcesDownloader.StreamingAssetsPathDownloadCreatPath;
-        curDownloadPeer.downloadType = DownloadType.BaseConfigZip;
-        curDownloadPeer.callBack = OnDownloadFinished;
-        curDownloadPeer.size = 1000000;
-        peerItems.Add(curDownloadPeer);
+        PeerItem peer = new PeerItem();
+        peer.url = AddressManager.ins.CDNUrl + "/" + GameBaseConfigName+"?random="+Random.Range(int.MinValue, int.MaxValue);
+        Debug.LogError("下载配置文件:" + peer.url);
+        peer.fileName = GameBaseConfigName;
+        peer.saveDir = ResourcesDownloader.StreamingAssetsPathDownloadCreatPath;
+        peer.downloadType = DownloadType.BaseConfigZip;
+        peer.callBack = OnDownloadFinished;
+        peer.size = 1000000;
+        peerItems.Add(peer);
         BeginDownLoad();
         return true;
     }
@@ -221,14 +221,14 @@ public class ResourcesUpdateCheck : MonoBehaviour
 
     public bool CheckRandomNameWords()
     {
-        PeerItem curDownloadPeer = new PeerItem();
-        curDownloadPeer.url = AddressManager.ins.CDNUrl + "/" + GameWordsConfigName+"?random="+Random.Range(int.MinValue, int.MaxValue);
-        curDownloadPeer.fileName = GameWordsConfigName;
-        curDownloadPeer.saveDir = GameTools.StreamingAssetsPathDownloadCreatPath;
-        curDownloadPeer.downloadType = DownloadType.GameWords;
-        curDownloadPeer.callBack = OnDownloadFinished;
-        curDownloadPeer.size = 10000000;
-        peerItems.Add(curDownloadPeer);
+        PeerItem peer = new PeerItem();
+        peer.url = AddressManager.ins.CDNUrl + "/" + GameWordsConfigName+"?random="+Random.Range(int.MinValue, int.MaxValue);
+        peer.fileName = GameWordsConfigName;
+        peer.saveDir = GameTools.StreamingAssetsPathDownloadCreatPath;
+        peer.downloadType = DownloadType.GameWords;
+        peer.callBack = OnDownloadFinished;
+        peer.size = 10000000;
+        peerItems.Add(peer);
         BeginDownLoad();
         return true;
     }
@@ -294,27 +294,27 @@ public class ResourcesUpdateCheck : MonoBehaviour
             }
             else
             {
-                string noUsedVal = null;
+                string localConfigVersion = null;
                 if (System.IO.File.Exists(LocalConfigVersionName))
                 {
-                    noUsedVal = System.IO.File.ReadAllText(LocalConfigVersionName);
+                    localConfigVersion = System.IO.File.ReadAllText(LocalConfigVersionName);
                 }
                 else
                 {
                     GameSaverManager.DeleteKey(LocalConfigVersionKey, false);
                     if (GameSaverManager.HasKey(LocalConfigVersionKey, false))
                     {
-                        noUsedVal = GameSaverManager.GetString(LocalConfigVersionKey, false);
+                        localConfigVersion = GameSaverManager.GetString(LocalConfigVersionKey, false);
                     }
                 }
 
-                if (string.IsNullOrEmpty(noUsedVal))
+                if (string.IsNullOrEmpty(localConfigVersion))
                 {
                     serverInfoDic = JsonUtil.DeserializeObject<Dictionary<string, MyFileInfo>>(serverConfigVal);
                 }
                 else
                 {
-                    string serverLocalConfigName = AddressManager.ins.CDNUrl + "/dynamic/" + noUsedVal + "/" + GameTools.GetRunTimePlatformName() + "/" + noUsedVal + ".txt"+"?random="+Random.Range(int.MinValue, int.MaxValue);
+                    string serverLocalConfigName = AddressManager.ins.CDNUrl + "/dynamic/" + localConfigVersion + "/" + GameTools.GetRunTimePlatformName() + "/" + localConfigVersion + ".txt"+"?random="+Random.Range(int.MinValue, int.MaxValue);
                     ResourcesDownloader.Ins.DownloadTxt(OnDownloadLocalConfigFinished, serverLocalConfigName);
                     return;
                 }
@@ -441,9 +441,9 @@ public class ResourcesUpdateCheck : MonoBehaviour
     {
         if (peerItems.Count > 0)
         {
-            if (!IsDoading)
+            if (!isDownloading)
             {
-                IsDoading = true;
+                isDownloading = true;
                 curDownloadPeer = peerItems[0];
                 switch (curDownloadPeer.downloadType)
                 {
@@ -496,7 +496,7 @@ public class ResourcesUpdateCheck : MonoBehaviour
             if (!string.IsNullOrEmpty(error))
             {
                 Debug.Log(error);
-                IsDoading = false;
+                isDownloading = false;
                 BeginDownLoad();
             }
             else
@@ -524,7 +524,7 @@ public class ResourcesUpdateCheck : MonoBehaviour
                         CheckSave();
                         break;
                 }
-                IsDoading = false;
+                isDownloading = false;
                 BeginDownLoad();
             }
 
@@ -608,27 +608,27 @@ public class ResourcesUpdateCheck : MonoBehaviour
     
     void MakePeerItem(VersionInfo info)
     {
-        PeerItem curDownloadPeer = new PeerItem();
-        curDownloadPeer.downloadType = DownloadType.Resources;
-        curDownloadPeer.url = AddressManager.ins.CDNUrl + "/" + AddressManager.ins.DynamicUri + "/" + info.fileName +".ab"+"?random="+Random.Range(int.MinValue, int.MaxValue);
-        curDownloadPeer.fileName = info.fileName+".ab";
-        curDownloadPeer.saveDir = GameTools.StreamingAssetsPathDownloadCreatPath;
-        curDownloadPeer.callBack = OnDownloadFinished;
-        curDownloadPeer.size = info.size;
-        peerItems.Add(curDownloadPeer);
+        PeerItem peer = new PeerItem();
+        peer.downloadType = DownloadType.Resources;
+        peer.url = AddressManager.ins.CDNUrl + "/" + AddressManager.ins.DynamicUri + "/" + info.fileName +".ab"+"?random="+Random.Range(int.MinValue, int.MaxValue);
+        peer.fileName = info.fileName+".ab";
+        peer.saveDir = GameTools.StreamingAssetsPathDownloadCreatPath;
+        peer.callBack = OnDownloadFinished;
+        peer.size = info.size;
+        peerItems.Add(peer);
     }
     
     void MakePeerItem(MyFileInfo info)
     {
-        PeerItem curDownloadPeer = new PeerItem();
-        curDownloadPeer.downloadType = DownloadType.Resources;
-        curDownloadPeer.url = AddressManager.ins.CDNUrl + "/dynamic/" + info.version + "/" + GameTools.GetRunTimePlatformName() + "/" + GameTools.FormateName(info.name)+"?random="+Random.Range(int.MinValue, int.MaxValue);
-        curDownloadPeer.fileName = info.name;
-        curDownloadPeer.saveDir = GameTools.StreamingAssetsPathDownloadCreatPath;
-        curDownloadPeer.callBack = OnDownloadFinished;
-        curDownloadPeer.size = info.size;
-        curDownloadPeer.fileInfo = info;
-        peerItems.Add(curDownloadPeer);
+        PeerItem peer = new PeerItem();
+        peer.downloadType = DownloadType.Resources;
+        peer.url = AddressManager.ins.CDNUrl + "/dynamic/" + info.version + "/" + GameTools.GetRunTimePlatformName() + "/" + GameTools.FormateName(info.name)+"?random="+Random.Range(int.MinValue, int.MaxValue);
+        peer.fileName = info.name;
+        peer.saveDir = GameTools.StreamingAssetsPathDownloadCreatPath;
+        peer.callBack = OnDownloadFinished;
+        peer.size = info.size;
+        peer.fileInfo = info;
+        peerItems.Add(peer);
     }
 }
 
