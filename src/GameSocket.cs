@@ -23,7 +23,7 @@ public class GameSocket
     private Thread receiveDataThread;
     public Message curMsg;
     private int msgId = 0;
-    private int tempCount;
+    private int receiveCount;
     public bool beLock;
     private long processMsgTime;
 
@@ -103,7 +103,7 @@ public class GameSocket
                 {
                     curMsg = new Message();
                     curMsg.workSocket = client;
-                    curMsg.msgId = ++tempCount;
+                    curMsg.msgId = ++receiveCount;
                     Receive(curMsg);
                 }
                 Thread.Sleep(1);
@@ -137,9 +137,8 @@ public class GameSocket
         msg.sendData = data;
         msg.msgType = msgType;
 
-        int msgLength = 0;
         byte[] dataBytes = Encoding.UTF8.GetBytes(data);
-        msgLength = 6 + Encoding.UTF8.GetBytes(data).Length;
+        int msgLength = 6 + dataBytes.Length;
         ByteBuffer buffer = new ByteBuffer(msgLength + sizeof(short));
         buffer.PushInt16((short)msgLength);
         buffer.PushInt16((short)msgType);
@@ -192,7 +191,7 @@ public class GameSocket
                 firstReadTime = GameTools.Instance.GetCurTime();
             }
 
-            client.BeginReceive(msg.buffer, 0, 1024, SocketFlags.None, new System.AsyncCallback(ReceiveCallback), msg);
+            client.BeginReceive(msg.buffer, 0, Message.BufferSize, SocketFlags.None, new System.AsyncCallback(ReceiveCallback), msg);
         }
         catch (Exception ex)
         {
@@ -219,7 +218,7 @@ public class GameSocket
     public void ClearSocketMsg()
     {
         nowMsgId = 1;
-        tempCount = 0;
+        receiveCount = 0;
         datas = new Dictionary<int, byte[]>();
         nowBytes = new byte[0];
     }
@@ -312,7 +311,6 @@ public class GameSocket
     //检查当前接收到的消息(用于解决粘包)
     private void CheckCurrentReceiveMessage(Message msg, int byteCount)
     {
-        Socket socket = msg.workSocket;
         try
         {
             tempBytes = MergerArray(tempBytes, GameTools.Instance.SplitArray(msg.buffer, 0, byteCount - 1));
@@ -444,8 +442,7 @@ public class GameSocket
     {
         try
         {
-            TcpKeepAlive kainfo;
-            kainfo = new TcpKeepAlive();
+            TcpKeepAlive kainfo = new TcpKeepAlive();
             kainfo.onOrOff = 1;
             kainfo.keepAliveTimeOut = keepAliveTimeOut;
             kainfo.keepAliveInterval = KeepAliveInterval;        //探测时间间隔100ms 
@@ -454,7 +451,7 @@ public class GameSocket
             byte[] in_bytes = new byte[Marshal.SizeOf(kainfo)];
             Marshal.Copy(ptr_struct, in_bytes, 0, in_bytes.Length);
             Marshal.FreeHGlobal(ptr_struct);
-            byte[] outBytes = BitConverter.GetBytes((int)0);
+            byte[] outBytes = BitConverter.GetBytes(0);
             client.IOControl(IOControlCode.KeepAliveValues, in_bytes, outBytes);
         }
         catch (Exception ex)
