@@ -29,8 +29,7 @@ public class GameobjectManager : MonoBehaviour
     {
 
 
-        GameObject obj1 = (GameObject)Instantiate(Resources.Load(path));
-        return obj1;
+        return (GameObject)Instantiate(Resources.Load(path));
 
     }
 
@@ -75,7 +74,7 @@ public class GameobjectManager : MonoBehaviour
         if (obj != null)
         {
             //实例化
-            GameObject _obj = (GameObject)Instantiate(obj);
+            GameObject _obj = Instantiate(obj);
             // With a null parent the object keeps the prefab's own position and rotation, and pos
             // and rot are ignored.
             if (_parent != null)
@@ -118,9 +117,7 @@ public class GameobjectManager : MonoBehaviour
         if (obj != null)
         {
             //实例化
-            GameObject _obj = (GameObject)Instantiate(obj);
-
-            return _obj;
+            return Instantiate(obj);
         }
         else
         {
@@ -184,7 +181,7 @@ public class GameobjectManager : MonoBehaviour
         {
             //加载资源
             GameObject obj = (GameObject)Resources.Load("UI/MessageTip");
-            MessageTipObj = (GameObject)Instantiate(obj);
+            MessageTipObj = Instantiate(obj);
             if (_parent != null && MessageTipObj != null)
             {
 
@@ -240,7 +237,7 @@ public class GameobjectManager : MonoBehaviour
         {
             //加载资源
             GameObject obj = (GameObject)Resources.Load("UI/MessageTip");
-            MessageTipObj = (GameObject)Instantiate(obj);
+            MessageTipObj = Instantiate(obj);
             if (_parent != null && MessageTipObj != null)
             {
 
