@@ -125,120 +125,119 @@ public class LoginLogicManager : MonoBehaviour {
         // unchanged.
         if (country.Equals("中国"))
         {
-            string t_proivnce= "UnknownArea";
+            string province= "UnknownArea";
             // Matching is exact on the full Chinese name, including the 省, 市 or 自治区 suffix. A null
             // mProvice falls to default.
             switch (mProvice)
             {
                 case "北京市":
-                    t_proivnce = "beijing";
+                    province = "beijing";
                     break;
                 case "天津市":
-                    t_proivnce = "tianjun";
+                    province = "tianjun";
                     break;
                 case "河北省":
-                    t_proivnce = "hebei";
+                    province = "hebei";
                     break;
                 case "山西省":
-                    t_proivnce = "shanxi";
+                    province = "shanxi";
                     break;
                 case "江苏省":
-                    t_proivnce = "jiangsu";
+                    province = "jiangsu";
                     break;
                 case "内蒙古自治区":
-                    t_proivnce = "neimenggu";
+                    province = "neimenggu";
                     break;
                 case "辽宁省":
-                    t_proivnce = "liaoning";
+                    province = "liaoning";
                     break;
                 case "吉林省":
-                    t_proivnce = "jilin";
+                    province = "jilin";
                     break;
                 case "黑龙江省":
-                    t_proivnce = "heilongjiang";
+                    province = "heilongjiang";
                     break;
                 case "上海市":
-                    t_proivnce = "shanghai";
+                    province = "shanghai";
                     break;
                 case "浙江省":
-                    t_proivnce = "zhejiang";
+                    province = "zhejiang";
                     break;
                 case "安徽省":
-                    t_proivnce = "anhui";
+                    province = "anhui";
                     break;
                 case "福建省":
-                    t_proivnce = "fujian";
+                    province = "fujian";
                     break;
                 case "江西省":
-                    t_proivnce = "jiangxi";
+                    province = "jiangxi";
                     break;
                 case "山东省":
-                    t_proivnce = "shandong";
+                    province = "shandong";
                     break;
                 case "河南省":
-                    t_proivnce = "henan";
+                    province = "henan";
                     break;
                 case "湖北省":
-                    t_proivnce = "hubei";
+                    province = "hubei";
                     break;
                 case "湖南省":
-                    t_proivnce = "hunan";
+                    province = "hunan";
                     break;
                 case "广东省":
-                    t_proivnce = "guangdong";
+                    province = "guangdong";
                     break;
                 case "广西壮族自治区":
-                    t_proivnce = "guangxi";
+                    province = "guangxi";
                     break;
                 case "海南省":
-                    t_proivnce = "hainan";
+                    province = "hainan";
                     break;
                 case "重庆市":
-                    t_proivnce = "chongqing";
+                    province = "chongqing";
                     break;
                 case "四川省":
-                    t_proivnce = "sichuan";
+                    province = "sichuan";
                     break;
                 case "贵州省":
-                    t_proivnce = "guizhou";
+                    province = "guizhou";
                     break;
                 case "云南省":
-                    t_proivnce = "yunnan";
+                    province = "yunnan";
                     break;
                 case "西藏自治区":
-                    t_proivnce = "xizang";
+                    province = "xizang";
                     break;
                 case "陕西省":
                     // "shannxi" keeps this entry distinct from 山西省's "shanxi". The server must
                     // accept the spellings exactly as written here.
-                    t_proivnce = "shannxi";
+                    province = "shannxi";
                     break;
                 case "甘肃省":
-                    t_proivnce = "gansu";
+                    province = "gansu";
                     break;
                 case "青海省":
-                    t_proivnce = "qinghai";
+                    province = "qinghai";
                     break;
                 case "宁夏回族自治区":
-                    t_proivnce = "ningxia";
+                    province = "ningxia";
                     break;
                 case "新疆维吾尔自治区":
-                    t_proivnce = "xinjian";
+                    province = "xinjian";
                     break;
                 case "台湾省":
-                    t_proivnce = "taiwan";
+                    province = "taiwan";
                     break;
                 
                 default:
                     
-                    t_proivnce="UnknownArea";
                     // This returns early on purpose so the unknown case skips the "china;" prefix.
-                    return t_proivnce;
+                    return "UnknownArea";
                     
                    
             }
             
-            return "china"+";"+t_proivnce;
+            return "china"+";"+province;
         }
         else if (country.Equals(string.Empty))//无gps的情况
         {
