@@ -211,9 +211,9 @@ public class MonoManager : MonoBehaviour
 	public void InitDll(string dllName)
 	{
 		byte[] dllBytes = LoadDllBytes (dllName+".dll");
-		byte[] debugBytes = LoadDllBytes (dllName+".pdb");
-		byte[] debugBytes2 = LoadDllBytes (dllName+".mdb");
-		InitDll (dllBytes,debugBytes2,DllDebugType.NONE);
+		byte[] pdbBytes = LoadDllBytes (dllName+".pdb");
+		byte[] mdbBytes = LoadDllBytes (dllName+".mdb");
+		InitDll (dllBytes,mdbBytes,DllDebugType.NONE);
 		Debug.Log ("Init MainDll Success!");
 
 	}
@@ -273,18 +273,18 @@ public class MonoManager : MonoBehaviour
 			}
 			break;
 		}
-		byte[] debugBytess = null;
+		byte[] symbolBytes = null;
 		MemoryStream msDb=null;
 		if(debugBytes!=null)
 		{
 			msDb = new MemoryStream (debugBytes);
-			debugBytess = msDb.ToArray ();
+			symbolBytes = msDb.ToArray ();
 		}
 
 		if (useSystemAssem) 
 		{
-			var dllass = System.Reflection.Assembly.Load (ms.ToArray (),debugBytess);
-			env.AddSerachAssembly (dllass);
+			var assembly = System.Reflection.Assembly.Load (ms.ToArray (),symbolBytes);
+			env.AddSerachAssembly (assembly);
 		} else 
 		{
 			env.LoadModule(ms,msDb,symbols);
