@@ -93,12 +93,11 @@ public class SecurityManager
             descryptoServer.Mode = CipherMode.ECB;
             descryptoServer.Padding = PaddingMode.Zeros;
             MemoryStream mStreamEncrypt = new MemoryStream();
-            CryptoStream cStreamDecrypt = new CryptoStream(mStreamEncrypt, descryptoServer.CreateEncryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
+            CryptoStream cStreamEncrypt = new CryptoStream(mStreamEncrypt, descryptoServer.CreateEncryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
 
-            cStreamDecrypt.Write(data, 0, data.Length);
-            cStreamDecrypt.FlushFinalBlock();
-            byte[] md5Encypt = mStreamEncrypt.ToArray();
-            return md5Encypt;
+            cStreamEncrypt.Write(data, 0, data.Length);
+            cStreamEncrypt.FlushFinalBlock();
+            return mStreamEncrypt.ToArray();
         }
         catch
         {
@@ -108,11 +107,10 @@ public class SecurityManager
 
     public static string DesEncryptByte(byte[] data)
     {
-        byte[] DesEncryptByte = DesEncrypt(data);
-        if (DesEncryptByte != null)
+        byte[] encryptedBytes = DesEncrypt(data);
+        if (encryptedBytes != null)
         {
-            string encodeString = Convert.ToBase64String(DesEncryptByte);
-            return encodeString;
+            return Convert.ToBase64String(encryptedBytes);
         }
         return null;
     }
@@ -138,9 +136,7 @@ public class SecurityManager
 
             cStreamDecrypt.Write(data, 0, data.Length);
             cStreamDecrypt.FlushFinalBlock();
-            byte[] DesDecryptByte = mStreamDecrypt.ToArray();
-
-            return DesDecryptByte;
+            return mStreamDecrypt.ToArray();
         }
         catch (Exception e)
         {
@@ -226,12 +222,12 @@ public class SecurityManager
     /// <returns></returns>
     public static byte[] AESEncrypt(byte[] inputByteArray)
     {
-        SymmetricAlgorithm des = Rijndael.Create();
-        des.Key = Encoding.UTF8.GetBytes(key);
-        des.IV = ivByte;
+        SymmetricAlgorithm aes = Rijndael.Create();
+        aes.Key = Encoding.UTF8.GetBytes(key);
+        aes.IV = ivByte;
 
         MemoryStream ms = new MemoryStream();
-        CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(), CryptoStreamMode.Write);
+        CryptoStream cs = new CryptoStream(ms, aes.CreateEncryptor(), CryptoStreamMode.Write);
         cs.Write(inputByteArray, 0, inputByteArray.Length);
         cs.FlushFinalBlock();
         byte[] ret = ms.ToArray();
@@ -247,13 +243,13 @@ public class SecurityManager
     /// <returns></returns>
     public static byte[] AESDecrypt(byte[] cipherText)
     {
-        SymmetricAlgorithm des = Rijndael.Create();
-        des.Key = Encoding.UTF8.GetBytes(key);
-        des.IV = ivByte;
+        SymmetricAlgorithm aes = Rijndael.Create();
+        aes.Key = Encoding.UTF8.GetBytes(key);
+        aes.IV = ivByte;
 
         byte[] buffer = new byte[cipherText.Length];
         MemoryStream ms = new MemoryStream(cipherText);
-        CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(), CryptoStreamMode.Read);
+        CryptoStream cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Read);
         int read = 0, count;
         while ((count = cs.Read(buffer, read, buffer.Length - read)) > 0) read += count;
         Array.Resize(ref buffer, read);
@@ -293,8 +289,7 @@ public class SecurityManager
         {
             insertBytes[i] = oriBytes[locations[i]];
         }
-        int insertData = BitConverter.ToInt32(insertBytes, 0);
-        return insertData;
+        return BitConverter.ToInt32(insertBytes, 0);
     }
     #endregion
 }
