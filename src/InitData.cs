@@ -13,15 +13,15 @@ using System.Text;
 public class InitData : MonoBehaviour
 {
     #region 加密数据
-    [DllImport(("Secret"), EntryPoint = "GetSecretKey")]
+    [DllImport("Secret", EntryPoint = "GetSecretKey")]
     [return: MarshalAs(UnmanagedType.LPStr)]
     static extern string GetSecretKey();
 
-    [DllImport(("Secret"), EntryPoint = "GetIV")]
+    [DllImport("Secret", EntryPoint = "GetIV")]
     [return: MarshalAs(UnmanagedType.LPStr)]
     static extern string GetIV();
 
-    [DllImport(("Secret"), EntryPoint = "GetPayKey")]
+    [DllImport("Secret", EntryPoint = "GetPayKey")]
     [return: MarshalAs(UnmanagedType.LPStr)]
     static extern string GetPayKey();
 
@@ -386,8 +386,7 @@ public class InitData : MonoBehaviour
 
     public ParamData GetCurOSTypeToParData()
     {
-        ParamData p = new ParamData(typeof(int), GetCurOSType());
-        return p;
+        return new ParamData(typeof(int), GetCurOSType());
     }
 
     public void GetSecretVal()
@@ -435,8 +434,7 @@ public class InitData : MonoBehaviour
         {
             saveBytes[i] = oriBytes[locations[i]];
         }
-        int intVal = BitConverter.ToInt32(saveBytes, 0);
-        return intVal;
+        return BitConverter.ToInt32(saveBytes, 0);
     }
     void GetSessionID(int insertData)
     {
@@ -548,12 +546,12 @@ public class InitData : MonoBehaviour
             des.Mode = CipherMode.ECB;
             des.Padding = PaddingMode.Zeros;
 
-            MemoryStream mStrem = new MemoryStream();
-            CryptoStream cStream = new CryptoStream(mStrem, des.CreateDecryptor(desKey, desIV), CryptoStreamMode.Write);
+            MemoryStream mStream = new MemoryStream();
+            CryptoStream cStream = new CryptoStream(mStream, des.CreateDecryptor(desKey, desIV), CryptoStreamMode.Write);
             cStream.Write(data, 0, data.Length);
             cStream.FlushFinalBlock();
 
-            return mStrem.ToArray();
+            return mStream.ToArray();
         }
         catch (Exception e)
         {
@@ -787,8 +785,8 @@ public class InitData : MonoBehaviour
     /// <returns></returns>
     public int GetTimeBefore(long dataTime)
     {
-        DateTime timexx = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-        timexx = timexx.AddMilliseconds(dataTime);
-        return Convert.ToInt32((GetNowDateTime() - timexx).TotalSeconds);
+        DateTime dataDateTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+        dataDateTime = dataDateTime.AddMilliseconds(dataTime);
+        return Convert.ToInt32((GetNowDateTime() - dataDateTime).TotalSeconds);
     }
 }
