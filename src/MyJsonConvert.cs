@@ -52,11 +52,11 @@ public class MyJsonConvert {
 				Dictionary<string, List<int>> result = new Dictionary<string, List<int>>();
 				foreach(var kv in node.asDict()) {
 					JsonNode_Array jarray = kv.Value as JsonNode_Array;
-					List<int> stringArray = new List<int>();
+					List<int> intList = new List<int>();
 					foreach(var n in jarray) {
-						stringArray.Add(n.AsInt());
+						intList.Add(n.AsInt());
 					}
-					result.Add(kv.Key, stringArray);
+					result.Add(kv.Key, intList);
 				}
 				return result;
 			}
@@ -171,39 +171,39 @@ public class MyJsonConvert {
 					foreach (JsonNode_ValueString s in jsonData[name].AsList ())
 						lstString.Add ((string)s);
 				} else if (field.FieldType.TypeForSystem == typeof(List<int>)) {
-					List<int> lstString = new List<int> ();
-					obj.Fields [name] = lstString;
+					List<int> lstInts = new List<int> ();
+					obj.Fields [name] = lstInts;
 					foreach (JsonNode_ValueNumber s in jsonData[name].AsList ())
-						lstString.Add ((int)s);
+						lstInts.Add ((int)s);
 				} else if (field.FieldType.TypeForSystem == typeof(List<float>)) {
-					List<float> lstString = new List<float> ();
-					obj.Fields [name] = lstString;
+					List<float> lstFloats = new List<float> ();
+					obj.Fields [name] = lstFloats;
 					foreach (JsonNode_ValueNumber s in jsonData[name].AsList ())
-						lstString.Add ((float)s);
+						lstFloats.Add ((float)s);
 				} else if (field.FieldType.TypeForSystem == typeof(List<double>)) {
-					List<double> lstString = new List<double> ();
-					obj.Fields [name] = lstString;
+					List<double> lstDoubles = new List<double> ();
+					obj.Fields [name] = lstDoubles;
 					foreach (JsonNode_ValueNumber s in jsonData[name].AsList ())
-						lstString.Add ((double)s);
+						lstDoubles.Add ((double)s);
 				} else if (field.FieldType.TypeForSystem == typeof(List<CLRSharp.CLRSharp_Instance>)) {
 					JsonNode_Array jarray = jsonData[name] as JsonNode_Array;
-					List<CLRSharp_Instance> lstString = new List<CLRSharp_Instance> ();
-					obj.Fields [name] = lstString;
+					List<CLRSharp_Instance> lstVar = new List<CLRSharp_Instance> ();
+					obj.Fields [name] = lstVar;
 					// SubTypes[0] is the list's element type, and every nested object is built as
 					// that type.
 					ICLRType subType = field.FieldType.SubTypes [0];
 					foreach (JsonNode_Object s in jarray.AsList())
-						lstString.Add (fromJson(subType, s) as CLRSharp.CLRSharp_Instance);
+						lstVar.Add (fromJson(subType, s) as CLRSharp.CLRSharp_Instance);
 				} else if (field.FieldType.TypeForSystem == typeof(List<Dictionary<string,string>>)) {
 					JsonNode_Array jarray = jsonData[name] as JsonNode_Array;
-					List<Dictionary<string,string>> lstString = new List<Dictionary<string,string>>();
-					obj.Fields [name] = lstString;
+					List<Dictionary<string,string>> lstDicts = new List<Dictionary<string,string>>();
+					obj.Fields [name] = lstDicts;
 					foreach (JsonNode_Object s in jarray.AsList()) {
 						Dictionary<string,string> anotherDict = new Dictionary<string, string>();
 						foreach(var ss in s.asDict()) {
 							anotherDict.Add(ss.Key, ss.Value.AsString());
 						}
-						lstString.Add(anotherDict);
+						lstDicts.Add(anotherDict);
 					}
 				} else if (field.FieldType.TypeForSystem == typeof(System.String[])) {
 					// Items are collected in a list and then copied with ToArray, because the
@@ -223,10 +223,10 @@ public class MyJsonConvert {
 						lstFloats.Add ((float)s);
 					obj.Fields [name] = lstFloats.ToArray ();
 				} else if (field.FieldType.TypeForSystem == typeof(double[])) {
-					List<double> lstFloats = new List<double> ();
+					List<double> lstDoubles = new List<double> ();
 					foreach (JsonNode_ValueNumber s in jsonData[name].AsList ())
-						lstFloats.Add ((double)s);
-					obj.Fields [name] = lstFloats.ToArray ();
+						lstDoubles.Add ((double)s);
+					obj.Fields [name] = lstDoubles.ToArray ();
 				} else if (field.FieldType.TypeForSystem == typeof(CLRSharp.CLRSharp_Instance[])) {
 					JsonNode_Array jarray = jsonData[name] as JsonNode_Array;
 					List<CLRSharp_Instance> lstVar = new List<CLRSharp_Instance> ();
@@ -275,7 +275,7 @@ public class MyJsonConvert {
 						var dictObj = s as JsonNode_Object;
 						Dictionary<string,Dictionary<string,CLRSharp_Instance>> subFields = new Dictionary<string, Dictionary<string, CLRSharp_Instance>>();
 						foreach(var ss in dictObj.asDict()) {
-							Dictionary<string, CLRSharp_Instance> sss = new Dictionary<string, CLRSharp_Instance>();
+							Dictionary<string, CLRSharp_Instance> innerDict = new Dictionary<string, CLRSharp_Instance>();
 							foreach(var sitem in ss.Value.asDict()) {
 								// This walks three levels of generic arguments. SubTypes[0] is the
 								// list element, a dictionary. Its SubTypes[1] is the value, an
@@ -283,9 +283,9 @@ public class MyJsonConvert {
 								// type.
 								CLRSharp_Instance theObj = fromJson(field.FieldType.SubTypes[0].SubTypes[1].SubTypes[1], sitem.Value)
 									as CLRSharp_Instance;
-								sss.Add(sitem.Key, theObj);
+								innerDict.Add(sitem.Key, theObj);
 							}
-							subFields.Add(ss.Key, sss);
+							subFields.Add(ss.Key, innerDict);
 						}
 						lstVar.Add(subFields);
 					}
