@@ -6,19 +6,19 @@ public class CallProxy
     public object instance;
     public ICLRType wantType;
 
-    private List<ICLRType> iclrTyptes;
+    private List<ICLRType> paramTypes;
 
     private List<object> datas;
 
     private MethodParamList list;
 
-    private IMethod method02;
+    private IMethod method;
 
     private object result;
 
     public object CallFunc(string funName, params ParamData[] paramDatas)
     {
-        iclrTyptes = new List<ICLRType>();
+        paramTypes = new List<ICLRType>();
         datas = new List<object>();
         // Null or empty paramDatas leaves this empty list, which selects the parameterless
         // overload.
@@ -27,22 +27,21 @@ public class CallProxy
         {
             for (int i = 0; i < paramDatas.Length; i++)
             {
-                iclrTyptes.Add(MonoManager.Ins.env.GetType(paramDatas[i].type));
+                paramTypes.Add(MonoManager.Ins.env.GetType(paramDatas[i].type));
                 datas.Add(paramDatas[i].val);
             }
 
             // Types keep the order of paramDatas, so the overload is matched by position.
-            list = MethodParamList.Make(iclrTyptes.ToArray());
+            list = MethodParamList.Make(paramTypes.ToArray());
         }
 
-        method02 = wantType.GetMethod(funName, list);
-        result = method02.Invoke(MonoManager.Ins.context, instance, datas.ToArray(), true);
+        method = wantType.GetMethod(funName, list);
+        result = method.Invoke(MonoManager.Ins.context, instance, datas.ToArray(), true);
 
         // VBox results are unwrapped so callers get the plain value.
         if (result != null && result.GetType() == typeof (VBox))
         {
-            VBox vBoxData = (VBox) result;
-            result = vBoxData.BoxDefine();
+            result = ((VBox) result).BoxDefine();
 
             return result;
         }
