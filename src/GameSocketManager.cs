@@ -340,16 +340,15 @@ public class GameSocketManager : MonoBehaviour
 	public Message GetMsg(byte[] bytes)
 	{
         Message msg = new Message();
-		ByteBuffer temp = new ByteBuffer(bytes.Length);
-		temp.PushByteArray (bytes);
-        msg.msgLength = temp.PopInt16();
-        msg.msgType = (SocketMsgType)temp.PopInt16();
-        msg.msgId = temp.PopInt();
+		ByteBuffer buffer = new ByteBuffer(bytes.Length);
+		buffer.PushByteArray (bytes);
+        msg.msgLength = buffer.PopInt16();
+        msg.msgType = (SocketMsgType)buffer.PopInt16();
+        msg.msgId = buffer.PopInt();
 		if(msg.msgLength > 0)
 		{
-			byte[] buffBytes = GameTools.Instance.SplitArray (bytes, 8, temp.Length - 1);
-			string receive_Str = Encoding.UTF8.GetString (buffBytes);
-            msg.receiveData = receive_Str;
+			byte[] buffBytes = GameTools.Instance.SplitArray (bytes, 8, buffer.Length - 1);
+            msg.receiveData = Encoding.UTF8.GetString (buffBytes);
 		}
         else
         {
