@@ -194,19 +194,19 @@ public class GameMainManager : MonoBehaviour
 
     bool CheckMainDll()
     {
-        bool isDll = false;
+        bool needDownload = false;
         string mainDllcore = GameTools.StreamingAssetsPathDownloadCreatPath + "MainDll.dll.bytes.core";
         readPath = mainDllcore;
         if (!InitData.Instance.IsLocalTest)
         {
             if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                isDll = CheckMainDllNeedDownload(mainDllcore);//是否需要下载core文件
-                if (isDll)
+                needDownload = CheckMainDllNeedDownload(mainDllcore);//是否需要下载core文件
+                if (needDownload)
                 {
                     readPath = mainDllcore; 
                     Debuger.Deb.LogError("设置了MainDll的读取路径:" + readPath);
-                    isDll = CheckMainDllNeedDownload(mainDllcore);
+                    needDownload = CheckMainDllNeedDownload(mainDllcore);
                 }
                 else
                 {
@@ -215,15 +215,15 @@ public class GameMainManager : MonoBehaviour
             }
             else
             {
-                isDll = CheckMainDllNeedDownload(mainDllcore);//是否需要下载core文件
-                if (!isDll)
+                needDownload = CheckMainDllNeedDownload(mainDllcore);//是否需要下载core文件
+                if (!needDownload)
                 {
                     readPath = mainDllcore; 
                 }
             }
         }
 
-        return isDll;
+        return needDownload;
     }
     //是否需要下载MainDLL
     bool CheckMainDllNeedDownload(string file)
@@ -283,7 +283,7 @@ public class GameMainManager : MonoBehaviour
 
     void OnDownloadSecDllFinished(params object[] objs)
     {
-        switch ((WWWState)(int)objs[0])
+        switch ((WWWState)objs[0])
         {
             case WWWState.OK:
                 Debug.Log("--->> Secdll下载成功");
