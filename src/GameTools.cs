@@ -290,16 +290,13 @@ public class GameTools
     /// <param name="targetPath">目标解压路径</param>
     public static void Decompress(string zipFile, string targetPath, string password)
     {
-        string targetDir = targetPath;
-
         //创建目标目录
-        if (!Directory.Exists(targetDir))
+        if (!Directory.Exists(targetPath))
         {
-            Directory.CreateDirectory(targetDir);
+            Directory.CreateDirectory(targetPath);
         }
 
-        string directoryName = targetDir;
-        string basePath = Path.GetFullPath(string.IsNullOrEmpty(directoryName) ? "." + Path.DirectorySeparatorChar : directoryName);
+        string basePath = Path.GetFullPath(string.IsNullOrEmpty(targetPath) ? "." + Path.DirectorySeparatorChar : targetPath);
         byte[] buffer = new byte[2048];
         int blockSize = 2048;
         ZipEntry entry = null;
@@ -309,20 +306,20 @@ public class GameTools
             stream.Password = "ZIP_PASSWORD_PLACEHOLDER";
             while ((entry = stream.GetNextEntry()) != null)
             {
-                if (!IsPathInside(basePath, directoryName + entry.Name))
+                if (!IsPathInside(basePath, targetPath + entry.Name))
                 {
                     continue;
                 }
                 if (entry.IsDirectory)
                 {
-                    if (!Directory.Exists(directoryName + entry.Name))
+                    if (!Directory.Exists(targetPath + entry.Name))
                     {
-                        Directory.CreateDirectory(directoryName + entry.Name);
+                        Directory.CreateDirectory(targetPath + entry.Name);
                     }
                 }
                 else if (entry.Name != String.Empty)
                 {
-                    string fileName = directoryName + entry.Name;
+                    string fileName = targetPath + entry.Name;
 
                     if (File.Exists(fileName))
                     {
