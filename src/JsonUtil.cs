@@ -15,8 +15,7 @@ public class JsonUtil
 	/// <typeparam name="T">反序列化类型</typeparam>
 	public static T DeserializeObject<T>(string value)
 	{
-		T result = JsonMapper.ToObject<T>(value);
-		return result;
+		return JsonMapper.ToObject<T>(value);
 	}
 
 
@@ -28,9 +27,7 @@ public class JsonUtil
 	/// <param name="value">序列化对象</param>
 	public static string SerializeObject(System.Object value)
 	{
-		string result = JsonMapper.ToJson(value);
-
-		return result;
+		return JsonMapper.ToJson(value);
 	}
 
 
