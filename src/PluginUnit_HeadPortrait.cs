@@ -121,8 +121,8 @@ public class PluginUnit_HeadPortrait : MonoBehaviour
             // The activity is cached on first use and never refreshed.
             if (activityJo == null)
             {
-                AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-                activityJo = up.GetStatic<AndroidJavaObject>("currentActivity");
+                AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+                activityJo = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
             }
             return activityJo;
         }

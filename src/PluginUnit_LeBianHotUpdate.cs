@@ -1,3 +1,4 @@
+using Assets.Scripts.GameLogic.LevelGame.CommonDataModel;
 using UnityEngine;
 
 /// <summary>
@@ -23,8 +24,8 @@ public class PluginUnit_LeBianHotUpdate : MonoBehaviour
         {
             if (actvityJo == null)
             {
-                AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-                actvityJo = up.GetStatic<AndroidJavaObject>("currentActivity");
+                AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+                actvityJo = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
             }
             return actvityJo;
         }
@@ -57,11 +58,11 @@ public class PluginUnit_LeBianHotUpdate : MonoBehaviour
     public void Init(int osType)
     {
         // 1 is Android. iOS (2) does nothing, and other values are ignored.
-        if (osType == 1)
+        if (osType == (int)OsType.Android)
         {
             // Java must call back to this exact GameObject name, so it must stay unique in the
             // scene.
-            eventReciviceObjName = base.gameObject.name;
+            eventReciviceObjName = gameObject.name;
 
 
             pluginClass = new AndroidJavaClass("com.zalvato.velrivex.MainActivity");
@@ -80,7 +81,7 @@ public class PluginUnit_LeBianHotUpdate : MonoBehaviour
             // The plugin calls InstanceEnd back by name. Until that happens pluginObj stays null.
             pluginClass.CallStatic("Init", AppContext, eventReciviceObjName, "InstanceEnd");
         }
-        else if (osType == 2)
+        else if (osType == (int)OsType.IOS)
         {
             //IOS相关接口
         }

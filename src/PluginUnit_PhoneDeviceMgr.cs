@@ -1,3 +1,4 @@
+using Assets.Scripts.GameLogic.LevelGame.CommonDataModel;
 using UnityEngine;
 
 /// <summary>
@@ -22,8 +23,8 @@ public class PluginUnit_PhoneDeviceMgr : MonoBehaviour
         {
             if (actvityJo == null)
             {
-                AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-                actvityJo = up.GetStatic<AndroidJavaObject>("currentActivity");
+                AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+                actvityJo = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
             }
             return actvityJo;
         }
@@ -55,10 +56,10 @@ public class PluginUnit_PhoneDeviceMgr : MonoBehaviour
     /// <param name="osType">操作系统 1 = Android,2 = IOS</param>
     public void Init(int osType)
     {
-        if (osType == 1)
+        if (osType == (int)OsType.Android)
         {
             // The plugin sends results back to this GameObject by name.
-            eventReciviceObjName = base.gameObject.name;
+            eventReciviceObjName = gameObject.name;
 
 
             pluginClass = new AndroidJavaClass("com.melreria.phoneinfomgr.BaseManager");
@@ -78,7 +79,7 @@ public class PluginUnit_PhoneDeviceMgr : MonoBehaviour
             // SDKCallBack.
             pluginClass.CallStatic("Init", AppContext, eventReciviceObjName, "InstanceEnd");
         }
-        else if (osType == 2)
+        else if (osType == (int)OsType.IOS)
         {
             //IOS相关接口
         }

@@ -1,3 +1,4 @@
+using Assets.Scripts.GameLogic.LevelGame.CommonDataModel;
 using UnityEngine;
 
 /// <summary>
@@ -21,8 +22,8 @@ public class PluginUnit_WebPayForWeChat : MonoBehaviour
         {
             if (actvityJo == null)
             {
-                AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-                actvityJo = up.GetStatic<AndroidJavaObject>("currentActivity");
+                AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+                actvityJo = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
             }
             return actvityJo;
         }
@@ -54,9 +55,9 @@ public class PluginUnit_WebPayForWeChat : MonoBehaviour
     /// <param name="osType">操作系统 1 = Android,2 = IOS</param>
     public void Init(int osType)
     {
-        if (osType == 1)
+        if (osType == (int)OsType.Android)
         {
-            eventReciviceObjName = base.gameObject.name;
+            eventReciviceObjName = gameObject.name;
 
 
             // Java calls InstanceEnd back by the name of this GameObject.
