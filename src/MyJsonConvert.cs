@@ -357,12 +357,10 @@ public class MyJsonConvert {
 		// The route is picked by name. A runtime List type is written as a JSON array, and
 		// everything else, maps of lists included, is written as an object.
 		if(data.GetType().FullName.StartsWith("System.Collections.Generic.List")) {
-			JsonNode_Array array = FromObjToJsonNodeArray(data);
-			result = array.ToString();
+			result = FromObjToJsonNodeArray(data).ToString();
 		}
 		else {
-			JsonNode_Object obj = FromObjToJsonNodeObject(data);
-			result = obj.ToString();
+			result = FromObjToJsonNodeObject(data).ToString();
 		}
 		return result;
 		
