@@ -372,11 +372,11 @@ public class ResourcesTools : MonoBehaviour
     public string GetMD5(string filePath)
     {
         MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-        using (FileStream fn = new FileStream(filePath, System.IO.FileMode.Open, FileAccess.Read, FileShare.Read))
+        using (FileStream fs = new FileStream(filePath, System.IO.FileMode.Open, FileAccess.Read, FileShare.Read))
         {
-            byte[] bts = md5.ComputeHash(fn);
-            string md5ValueWithLineThrough = BitConverter.ToString(bts);
-            fn.Close();
+            byte[] hash = md5.ComputeHash(fs);
+            string md5ValueWithLineThrough = BitConverter.ToString(hash);
+            fs.Close();
             return md5ValueWithLineThrough;
         }
     }
