@@ -104,21 +104,21 @@ public class MusicManager : MonoBehaviour
     public void SetBGVolume(int val)
     {
         // e.g. a stored 50 becomes 0.5; bgVol is kept so BGMusicPlay can reapply it to a new clip.
-        float tempVal = val / 100f;
-        bgaudio.volume = tempVal;
-        bgVol = tempVal;
+        float volume = val / 100f;
+        bgaudio.volume = volume;
+        bgVol = volume;
     }
     //游戏音量
     public void SetGameVolume(int val)
     {
-        float tempVal = val / 100f;
+        float volume = val / 100f;
         // Covers every source in gameAudios, including gameAudios[0], which ToggleBGMusic uses for
         // the in-game music.
         for (int i = 0; i < gameAudios.Length; i++)
         {
-            gameAudios[i].volume = tempVal;
+            gameAudios[i].volume = volume;
         }
-        effectVol = tempVal;
+        effectVol = volume;
     }
 
     //背景静音
