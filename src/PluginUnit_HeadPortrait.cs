@@ -225,17 +225,17 @@ public class PluginUnit_HeadPortrait : MonoBehaviour
         }
     }
 
-    void ReciviceMessgae(string str)
+    void ReciviceMessgae(string fileName)
     {
 
         // The plugin names a file under persistentDataPath, and the texture is loaded from there.
-        StartCoroutine(LoadTexture(str));
+        StartCoroutine(LoadTexture(fileName));
     }
 
-    IEnumerator LoadTexture(string name)
+    IEnumerator LoadTexture(string fileName)
     {
 
-        string path = "file://" + Application.persistentDataPath + "/" + name;
+        string path = "file://" + Application.persistentDataPath + "/" + fileName;
 
 
         WWW www = new WWW(path);
@@ -246,7 +246,7 @@ public class PluginUnit_HeadPortrait : MonoBehaviour
         if (texture != null)
         {
             // The callback receives both the texture and its full file path.
-            MonoManager.Ins.CallMethod(texture, Application.persistentDataPath + "/" + name, "SelectPhotoFinishCallBack");
+            MonoManager.Ins.CallMethod(texture, Application.persistentDataPath + "/" + fileName, "SelectPhotoFinishCallBack");
             Debuger.Deb.LogError("从手机上获取头像成功!");
 
         }
